@@ -1,0 +1,59 @@
+using System;
+using System.Collections.Generic;
+using Novell.Directory.Ldap;
+
+namespace ADW.Tests
+{
+    // テスト用のオブジェクトを DC に直接作り、消す
+    static class Dc
+    {
+        public const string Domain = "DC=example,DC=local";
+
+        public static LdapConnection Connect()
+        {
+            LdapConnection c = new LdapConnection();
+            c.Connect(Environment.GetEnvironmentVariable("ADW_LDAP_SERVER") ?? "localhost", 389);
+            c.Bind(3, Environment.GetEnvironmentVariable("ADW_LDAP_USER"), Environment.GetEnvironmentVariable("ADW_LDAP_PASSWORD"));
+            return c;
+        }
+
+        // 一意な名前の最上位 OU を作り直す
+        public static string NewOu(string name)
+        {
+            string dn = "OU=" + name + "," + Domain;
+            DeleteTree(dn);
+            Add(dn, "organizationalUnit");
+            return dn;
+        }
+
+        public static void Add(string dn, string objectClass, params string[] attrs)
+        {
+            LdapAttributeSet set = new LdapAttributeSet();
+            set.Add(new LdapAttribute("objectClass", objectClass));
+            for (int i = 0; i < attrs.Length; i += 2) set.Add(new LdapAttribute(attrs[i], attrs[i + 1]));
+            LdapConnection c = Connect();
+            c.Add(new LdapEntry(dn, set));
+            c.Disconnect();
+        }
+
+        public static void DeleteTree(string dn)
+        {
+            LdapConnection c = Connect();
+            List<string> dns = new List<string>();
+            try
+            {
+                LdapSearchConstraints cons = new LdapSearchConstraints();
+                cons.MaxResults = 0;
+                LdapSearchResults r = c.Search(dn, LdapConnection.SCOPE_SUB, "(objectClass=*)", new[] { "1.1" }, false, cons);
+                while (r.hasMore()) dns.Add(r.next().DN);
+            }
+            catch (LdapException e)
+            {
+                if (e.ResultCode != LdapException.NO_SUCH_OBJECT) throw;
+            }
+            dns.Sort((a, b) => b.Length.CompareTo(a.Length));
+            foreach (string d in dns) c.Delete(d);
+            c.Disconnect();
+        }
+    }
+}
