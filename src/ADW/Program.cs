@@ -15,6 +15,7 @@ namespace ADW
             CommonFunc.crd = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
+            Form2.paramTable = new IniFile(CommonFunc.crd + Form2.paramTable_FileName);
             Form2.dncache = new IniFile(CommonFunc.crd + Form2.dncache_FileName);
             Application.Run(new Form2());
         }
