@@ -87,13 +87,14 @@ namespace ADW
             {
                 objName = Tree_GetMainKey("LDAP://" + DomainPath, mainkey_index, i);
                 // An existing row at this level with the same name is reused, so shared parents
-                // appear only once. sPos is not used after this.
+                // appear only once. The next level is searched from this row on.
                 int sPos=Tree_SearchNode(objName,startIndex,i, objTypeFlg, treeListView);
                 if (sPos==-1)
                 {
                     Tree_Write(i, objType, objName, objTypeFlg, treeListView);
                     sPos = treeListView.Items.Count - 1;
                 }
+                startIndex = sPos;
             }
         }
 

@@ -58,8 +58,9 @@ namespace ADW
             this.splitMain.Orientation = System.Windows.Forms.Orientation.Horizontal;
             this.splitMain.Panel1.Controls.Add(this.mainTab);
             this.splitMain.Panel2.Controls.Add(this.logTab);
-            this.splitMain.Size = new System.Drawing.Size(1000, 640);
-            this.splitMain.SplitterDistance = 460;
+            this.splitMain.FixedPanel = System.Windows.Forms.FixedPanel.Panel2;
+            this.splitMain.Size = new System.Drawing.Size(1240, 836);
+            this.splitMain.SplitterDistance = 620;
             this.splitMain.Name = "splitMain";
             // 
             // mainTab
@@ -199,7 +200,7 @@ namespace ADW
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 12F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.ClientSize = new System.Drawing.Size(1000, 700);
+            this.ClientSize = new System.Drawing.Size(1240, 900);
             this.Controls.Add(this.splitMain);
             this.Controls.Add(this.bottomPanel);
             this.Controls.Add(this.statusStrip);

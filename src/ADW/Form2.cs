@@ -25,20 +25,25 @@ namespace ADW
             InitializeComponent();
             MakeImages();
             dirTreeInit();
+            addumpInit();
+            infoReadInit();
+            grpInfoReadInit();
+            existsCheckInit();
+            winNTDumpInit();
         }
 
         #region 共通部品 (ログ・エラーエントリ・中止・ステータス)
         internal void LogAdd(string sec, string mes, string dn, string opt_mes)
         {
             ListViewItem item = new ListViewItem(new string[] { sec, mes, dn, opt_mes });
-            logListView.Items.Add(item).EnsureVisible();
+            logListView.Items.Add(item);
         }
 
         internal void errLogAdd(string sec, string mes, string dn, string opt_mes)
         {
             ListViewItem item = new ListViewItem(new string[] { sec, mes, dn, opt_mes });
             item.ForeColor = Color.Red;
-            logListView.Items.Add(item).EnsureVisible();
+            logListView.Items.Add(item);
         }
 
         internal void errEntryAdd(string dn)
@@ -120,6 +125,429 @@ namespace ADW
         private void Form2_FormClosing(object sender, FormClosingEventArgs e)
         {
             adt.Terminate = true;
+        }
+        #endregion
+
+        #region 画面部品の組み立て
+        private TabPage AddPage(string title)
+        {
+            TabPage page = new TabPage(title);
+            mainTab.TabPages.Add(page);
+            return page;
+        }
+
+        private FlowLayoutPanel AddFlow(Control parent, DockStyle dock)
+        {
+            FlowLayoutPanel f = new FlowLayoutPanel();
+            f.Dock = dock;
+            f.AutoSize = true;
+            f.AutoSizeMode = AutoSizeMode.GrowAndShrink;
+            parent.Controls.Add(f);
+            return f;
+        }
+
+        private Button AddButton(Control parent, string text, EventHandler click, bool run)
+        {
+            Button b = new Button();
+            b.Text = text;
+            b.AutoSize = true;
+            b.Click += click;
+            parent.Controls.Add(b);
+            if (run) runControls.Add(b);
+            return b;
+        }
+
+        private CheckBox AddCheck(Control parent, string text, bool check)
+        {
+            CheckBox c = new CheckBox();
+            c.Text = text;
+            c.AutoSize = true;
+            c.Checked = check;
+            parent.Controls.Add(c);
+            return c;
+        }
+
+        private ComboBox AddCombo(Control parent, int width, params string[] items)
+        {
+            ComboBox c = new ComboBox();
+            c.DropDownStyle = ComboBoxStyle.DropDownList;
+            c.Width = width;
+            c.Items.AddRange(items);
+            c.SelectedIndex = 0;
+            parent.Controls.Add(c);
+            return c;
+        }
+
+        private TextBox AddText(Control parent, int width, string text)
+        {
+            TextBox t = new TextBox();
+            t.Width = width;
+            t.Text = text;
+            parent.Controls.Add(t);
+            return t;
+        }
+
+        private Label AddLabel(Control parent, string text)
+        {
+            Label l = new Label();
+            l.Text = text;
+            l.AutoSize = true;
+            l.Margin = new Padding(3, 8, 3, 0);
+            parent.Controls.Add(l);
+            return l;
+        }
+
+        // 結果表示のリストビュー (ページの残りを埋める。最初に追加する)
+        private ListView AddResultList(Control parent)
+        {
+            ListView lv = new ListView();
+            lv.Dock = DockStyle.Fill;
+            lv.View = View.Details;
+            lv.FullRowSelect = true;
+            parent.Controls.Add(lv);
+            return lv;
+        }
+
+        // 対象パスと除外パスのリストボックス
+        private void AddPathLists(Control parent, out ListBox selectList, out ListBox excludeList)
+        {
+            Panel p = new Panel();
+            p.Dock = DockStyle.Left;
+            p.Width = 400;
+            ListBox sel = new ListBox();
+            sel.Dock = DockStyle.Fill;
+            sel.HorizontalScrollbar = true;
+            p.Controls.Add(sel);
+            ListBox exc = new ListBox();
+            exc.Dock = DockStyle.Bottom;
+            exc.Height = 80;
+            exc.HorizontalScrollbar = true;
+            p.Controls.Add(exc);
+            FlowLayoutPanel row = AddFlow(p, DockStyle.Top);
+            TextBox path = AddText(row, 390, "LDAP://");
+            AddButton(row, "対象に追加", delegate { sel.Items.Add(path.Text); }, false);
+            AddButton(row, "除外に追加", delegate { exc.Items.Add(path.Text); }, false);
+            AddButton(row, "削除", delegate
+            {
+                if (sel.SelectedIndex >= 0) sel.Items.RemoveAt(sel.SelectedIndex);
+                if (exc.SelectedIndex >= 0) exc.Items.RemoveAt(exc.SelectedIndex);
+            }, false);
+            AddButton(row, "自動選択", delegate
+            {
+                TStringList l = new TStringList();
+                if (!CommonFunc_Directory.autoSelectListBox(ref l))
+                {
+                    errLogAdd("自動選択", "ドメインへアクセスできません", "", "");
+                    return;
+                }
+                for (int i = 0; i < l.Count(); i++) sel.Items.Add(l.Strings[i]);
+            }, false);
+            AddLabel(row, "対象パス (上) / 除外パス (下)");
+            parent.Controls.Add(p);
+            selectList = sel;
+            excludeList = exc;
+        }
+
+        private string AskSaveFile()
+        {
+            SaveFileDialog dlg = new SaveFileDialog();
+            dlg.Filter = "CSV (*.csv)|*.csv|テキスト (*.txt)|*.txt|すべて (*.*)|*.*";
+            string fn = dlg.ShowDialog(this) == DialogResult.OK ? dlg.FileName : null;
+            dlg.Dispose();
+            return fn;
+        }
+
+        private void SaveList(ListView lv, Action<string, ListView> save)
+        {
+            if (lv.Columns.Count == 0) return;
+            string fn = AskSaveFile();
+            if (fn != null) save(fn, lv);
+        }
+        #endregion
+
+        #region リスト出力 (addump)
+        internal ListBox dumpSelectList, dumpExcludeList;
+        internal ListView dumpListView;
+        internal ComboBox dumpModeCombo;
+        internal CheckBox dumpTypeCheck, dumpUserCheck, dumpGroupCheck, dumpPcCheck, dumpOuCheck, dumpAnonCheck;
+        private TextBox dumpSampleText;
+
+        private void addumpInit()
+        {
+            TabPage page = AddPage("リスト出力");
+            dumpListView = AddResultList(page);
+            dumpSampleText = new TextBox();
+            dumpSampleText.Multiline = true;
+            dumpSampleText.ReadOnly = true;
+            dumpSampleText.Dock = DockStyle.Right;
+            dumpSampleText.Width = 260;
+            page.Controls.Add(dumpSampleText);
+            FlowLayoutPanel opt = AddFlow(page, DockStyle.Top);
+            dumpModeCombo = AddCombo(opt, 110, "DN形式", "階層形式", "CSV形式", "ツリー形式");
+            dumpTypeCheck = AddCheck(opt, "種別を出力", true);
+            dumpUserCheck = AddCheck(opt, "ユーザ", true);
+            dumpGroupCheck = AddCheck(opt, "グループ", true);
+            dumpPcCheck = AddCheck(opt, "コンピュータ", true);
+            dumpOuCheck = AddCheck(opt, "OU・コンテナ", true);
+            dumpAnonCheck = AddCheck(opt, "その他", true);
+            AddButton(opt, "実行", delegate { addumpRun(); }, true);
+            AddButton(opt, "保存", delegate { SaveList(dumpListView, addump.SaveToFile); }, true);
+            AddPathLists(page, out dumpSelectList, out dumpExcludeList);
+            dumpModeCombo.SelectedIndexChanged += delegate { addumpSample(); };
+            dumpTypeCheck.CheckedChanged += delegate { addumpSample(); };
+            addumpSample();
+        }
+
+        private void addumpSample()
+        {
+            CommonFunc_R.SelectAdDumpSampleView(addump.ListMode(dumpModeCombo.Text), dumpTypeCheck.Checked, dumpSampleText);
+        }
+
+        internal void addumpRun()
+        {
+            addump obj = new addump();
+            Wire(obj);
+            obj.read_selectList = dumpSelectList.Items;
+            obj.read_excludeList = dumpExcludeList.Items;
+            dumpListView.Clear();
+            obj.dumpListView = dumpListView;
+            obj.dump_mode = addump.ListMode(dumpModeCombo.Text);
+            obj.g_objTypeFlg = dumpTypeCheck.Checked;
+            obj.Mainkey_index = 0;
+            obj.include_FilterIndex = (dumpUserCheck.Checked ? addump.include_flg_user : 0)
+                | (dumpGroupCheck.Checked ? addump.include_flg_group : 0)
+                | (dumpPcCheck.Checked ? addump.include_flg_pc : 0)
+                | (dumpOuCheck.Checked ? addump.include_flg_ou : 0)
+                | (dumpAnonCheck.Checked ? addump.include_flg_anon : 0);
+            Run("リスト出力", obj.exec);
+        }
+        #endregion
+
+        #region 情報収集 (infoRead)
+        internal ListBox infoSelectList, infoExcludeList;
+        internal ListView infoReadListView;
+        internal TabControl infoReadMenuTab;
+
+        private void infoReadInit()
+        {
+            TabPage page = AddPage("情報収集");
+            infoReadListView = AddResultList(page);
+            infoReadMenuTab = new TabControl();
+            infoReadMenuTab.Dock = DockStyle.Right;
+            infoReadMenuTab.Width = 420;
+            page.Controls.Add(infoReadMenuTab);
+            string[] titles = { "ユーザ", "グループ", "コンピュータ", "OU" };
+            string[] sections = { infoRead.user_Sec, infoRead.group_Sec, infoRead.pc_Sec, infoRead.ou_Sec };
+            for (int i = 0; i < 4; i++)
+            {
+                TabPage p = new TabPage(titles[i]);
+                p.AutoScroll = true;
+                ComboBox key = i < 3 ? AddCombo(p, 160, "AdsPath", "オブジェクト名", "アカウント名", "場所", "階層表現")
+                    : AddCombo(p, 160, "AdsPath", "オブジェクト名", "場所", "階層表現");
+                key.Location = new Point(80, 4);
+                Label l = AddLabel(p, "主キー");
+                l.Location = new Point(8, 0);
+                GroupBox g = new GroupBox();
+                g.Text = "属性";
+                g.Location = new Point(6, 32);
+                TStringList captions = new TStringList();
+                captions.Text = paramTable.ReadKeys(sections[i]);
+                for (int j = 0; j < captions.Count(); j++)
+                {
+                    CheckBox c = AddCheck(g, captions.Strings[j], false);
+                    c.Location = new Point(10 + 190 * (j % 2), 18 + 22 * (j / 2));
+                }
+                g.Size = new Size(390, 26 + 22 * ((captions.Count() + 1) / 2));
+                p.Controls.Add(g);
+                infoReadMenuTab.TabPages.Add(p);
+            }
+            infoRead.infoReadMenuTab = infoReadMenuTab;
+            infoRead.paramTable = paramTable;
+            FlowLayoutPanel opt = AddFlow(page, DockStyle.Top);
+            AddButton(opt, "全選択", delegate { infoRead.infoRead_AllGroupBox_Check(infoReadMenuTab.SelectedTab, true); }, false);
+            AddButton(opt, "全解除", delegate { infoRead.infoRead_AllGroupBox_Check(infoReadMenuTab.SelectedTab, false); }, false);
+            AddButton(opt, "実行", delegate { infoReadRun(); }, true);
+            AddButton(opt, "保存", delegate { SaveList(infoReadListView, infoRead.SaveToFile); }, true);
+            AddPathLists(page, out infoSelectList, out infoExcludeList);
+            infoRead.readOnCheckList(new IniFile(CommonFunc.crd + edit_pare.param_ini_FileName));
+        }
+
+        internal void infoReadRun()
+        {
+            infoRead obj = new infoRead();
+            Wire(obj);
+            obj.read_selectList = infoSelectList.Items;
+            obj.read_excludeList = infoExcludeList.Items;
+            infoReadListView.Clear();
+            obj.infoReadListView = infoReadListView;
+            Run("情報収集", obj.exec);
+        }
+        #endregion
+
+        #region グループ所属取得 (grpInfoRead)
+        internal ListBox grpSelectList, grpExcludeList;
+        internal ListView grpInfoListView;
+        internal RadioButton grpJoinRadio, grpMemberRadio, grpCsvRadio, grpTreeRadio, grpTabRadio;
+        internal ComboBox grpMainKeyCombo, grpElementKeyCombo;
+        internal CheckBox grpInfoRead_objTypeCheck;
+        private TextBox grpSampleText;
+
+        private RadioButton AddRadio(Control parent, string text, bool check)
+        {
+            RadioButton r = new RadioButton();
+            r.Text = text;
+            r.AutoSize = true;
+            r.Checked = check;
+            r.CheckedChanged += delegate { if (r.Checked) grpInfoReadOption(true); };
+            parent.Controls.Add(r);
+            return r;
+        }
+
+        private void grpInfoReadInit()
+        {
+            TabPage page = AddPage("グループ所属取得");
+            grpInfoListView = AddResultList(page);
+            grpSampleText = new TextBox();
+            grpSampleText.Multiline = true;
+            grpSampleText.ReadOnly = true;
+            grpSampleText.ScrollBars = ScrollBars.Both;
+            grpSampleText.Dock = DockStyle.Right;
+            grpSampleText.Width = 300;
+            page.Controls.Add(grpSampleText);
+            FlowLayoutPanel opt2 = AddFlow(page, DockStyle.Top);
+            AddLabel(opt2, "主キー");
+            grpMainKeyCombo = AddCombo(opt2, 130, "AdsPath", "コンテナ名", "階層表現", "親DN,コンテナ名");
+            AddLabel(opt2, "要素キー");
+            grpElementKeyCombo = AddCombo(opt2, 130, "アカウント名", "コンテナ名", "階層表現", "AdsPath");
+            grpInfoRead_objTypeCheck = AddCheck(opt2, "種別を出力", false);
+            AddButton(opt2, "インポート形式", delegate
+            {
+                grpInfoRead.grpInfoRead_setImport_style(grpJoinRadio.Checked, grpMemberRadio.Checked, grpCsvRadio.Checked,
+                    grpTreeRadio.Checked, grpTabRadio.Checked, ref grpMainKeyCombo, ref grpElementKeyCombo, ref grpInfoRead_objTypeCheck);
+            }, false);
+            AddButton(opt2, "実行", delegate { grpInfoReadRun(); }, true);
+            AddButton(opt2, "保存", delegate { SaveList(grpInfoListView, grpInfoRead.SaveToFile); }, true);
+            FlowLayoutPanel opt1 = AddFlow(page, DockStyle.Top);
+            FlowLayoutPanel mode = AddFlow(opt1, DockStyle.None);
+            grpJoinRadio = AddRadio(mode, "所属グループ取得", true);
+            grpMemberRadio = AddRadio(mode, "グループメンバシップ", false);
+            FlowLayoutPanel form = AddFlow(opt1, DockStyle.None);
+            grpCsvRadio = AddRadio(form, "CSV形式", true);
+            grpTreeRadio = AddRadio(form, "ツリー形式", false);
+            grpTabRadio = AddRadio(form, "タブ形式", false);
+            AddPathLists(page, out grpSelectList, out grpExcludeList);
+            grpMainKeyCombo.SelectedIndexChanged += delegate { grpInfoReadOption(false); };
+            grpElementKeyCombo.SelectedIndexChanged += delegate { grpInfoReadOption(false); };
+            grpInfoRead_objTypeCheck.CheckedChanged += delegate { grpInfoReadOption(false); };
+            grpInfoReadOption(true);
+        }
+
+        // モードと形式が変わったら既定のキーを選び、見本を作り直す
+        private void grpInfoReadOption(bool defaults)
+        {
+            if (grpSampleText == null || grpTabRadio == null) return;
+            if (defaults)
+                grpInfoRead.grpInfoReadDefaultResult(grpJoinRadio.Checked, grpMemberRadio.Checked, grpCsvRadio.Checked,
+                    grpTreeRadio.Checked, grpTabRadio.Checked, ref grpMainKeyCombo, ref grpElementKeyCombo);
+            grpSampleText.Text = grpInfoRead.grpInfoReadSampleViewText(grpInfoRead_objTypeCheck.Checked, grpJoinRadio.Checked,
+                grpMemberRadio.Checked, grpCsvRadio.Checked, grpTreeRadio.Checked, grpTabRadio.Checked,
+                grpMainKeyCombo.SelectedIndex, grpElementKeyCombo.SelectedIndex);
+        }
+
+        internal void grpInfoReadRun()
+        {
+            grpInfoRead obj = new grpInfoRead();
+            Wire(obj);
+            obj.read_selectList = grpSelectList.Items;
+            obj.read_excludeList = grpExcludeList.Items;
+            grpInfoListView.Clear();
+            obj.gprInfoRead_ListView = grpInfoListView;
+            obj.getMode = grpJoinRadio.Checked ? grpInfoRead.mdJoinGrp : grpInfoRead.mdMember;
+            obj.resultType = grpCsvRadio.Checked ? 0 : grpTreeRadio.Checked ? 1 : 2;
+            obj.mainKey_Index = grpMainKeyCombo.SelectedIndex;
+            obj.elementKey_Index = grpElementKeyCombo.SelectedIndex;
+            obj.g_objTypeFlg = grpInfoRead_objTypeCheck.Checked;
+            Run("グループ所属取得", obj.exec);
+        }
+        #endregion
+
+        #region 存在確認 (exists_check)
+        internal TextBox existsTextBox;
+
+        private void existsCheckInit()
+        {
+            TabPage page = AddPage("存在確認");
+            existsTextBox = new TextBox();
+            existsTextBox.Multiline = true;
+            existsTextBox.ScrollBars = ScrollBars.Both;
+            existsTextBox.WordWrap = false;
+            existsTextBox.Dock = DockStyle.Fill;
+            page.Controls.Add(existsTextBox);
+            FlowLayoutPanel opt = AddFlow(page, DockStyle.Top);
+            AddButton(opt, "実行", delegate { existsCheckRun(); }, true);
+            AddLabel(opt, "1行に1パス。実行後は存在しないパスが残ります");
+        }
+
+        internal void existsCheckRun()
+        {
+            exists_check obj = new exists_check();
+            Wire(obj);
+            TStringList l = new TStringList();
+            l.Text = existsTextBox.Text;
+            Run("存在確認", delegate { obj.exec(ref l); });
+            existsTextBox.Text = l.Text;
+        }
+        #endregion
+
+        #region サーバローカルダンプ (winNTDump)
+        internal TextBox ntServerText, ntUserText, ntPassText;
+        internal ComboBox ntModeCombo;
+        internal CheckBox[] ntFlagChecks;
+        private int[] ntFlags;
+        internal CheckBox ntInvalidGrpCheck;
+        internal ListView winNTdumpListView;
+
+        private void winNTDumpInit()
+        {
+            TabPage page = AddPage("サーバローカルダンプ");
+            winNTdumpListView = AddResultList(page);
+            FlowLayoutPanel flags = AddFlow(page, DockStyle.Top);
+            string[] captions = { "説明", "SID", "フルネーム", "次回ログオン時にパスワード変更が必要", "パスワードを変更できない",
+                "パスワードを無期限にする", "アカウントは無効", "ロックアウト" };
+            ntFlags = new int[] { winNTDump.dumpflg_Description, winNTDump.dumpflg_SID, winNTDump.dumpflg_Fullname,
+                winNTDump.dumpflg_PASSWORD_EXPIRED, winNTDump.dumpflg_PASSWD_CANT_CHANGE, winNTDump.dumpflg_DONT_EXPIRE_PASSWD,
+                winNTDump.dumpflg_ACCOUNTDISABLE, winNTDump.dumpflg_LOCKOUT };
+            ntFlagChecks = new CheckBox[captions.Length];
+            for (int i = 0; i < captions.Length; i++) ntFlagChecks[i] = AddCheck(flags, captions[i], true);
+            ntInvalidGrpCheck = AddCheck(flags, "メンバのいないグループも出力", false);
+            FlowLayoutPanel opt = AddFlow(page, DockStyle.Top);
+            AddLabel(opt, "サーバ");
+            ntServerText = AddText(opt, 140, "");
+            AddLabel(opt, "ユーザ");
+            ntUserText = AddText(opt, 160, "");
+            AddLabel(opt, "パスワード");
+            ntPassText = AddText(opt, 120, "");
+            ntPassText.UseSystemPasswordChar = true;
+            ntModeCombo = AddCombo(opt, 110, "ダンプ", "グループ情報");
+            AddButton(opt, "実行", delegate { winNTDumpRun(); }, true);
+            AddButton(opt, "保存", delegate { SaveList(winNTdumpListView, winNTDump.SaveToFile); }, true);
+        }
+
+        internal void winNTDumpRun()
+        {
+            winNTDump obj = new winNTDump();
+            Wire(obj);
+            winNTdumpListView.Clear();
+            obj.winNTdumpListView = winNTdumpListView;
+            obj.serverName = ntServerText.Text;
+            obj.userName = ntUserText.Text;
+            obj.passWord = ntPassText.Text;
+            obj.getMode = winNTDump.ListMode(ntModeCombo.Text);
+            obj.dumpflg = 0;
+            for (int i = 0; i < ntFlagChecks.Length; i++)
+                if (ntFlagChecks[i].Checked) obj.dumpflg |= ntFlags[i];
+            obj.getInvalidMemberGrpFlg = ntInvalidGrpCheck.Checked;
+            Run("ｻｰﾊﾞﾛｰｶﾙﾀﾞﾝﾌﾟ", obj.exec);
         }
         #endregion
 

@@ -40,7 +40,7 @@ namespace ADW
         public ListView gprInfoRead_ListView;
         public int resultType;		// 0:CSV,1:ツリー,2:タブ
         public int mainKey_Index;	// 0:AdsPath,1:コンテナ名,2:階層表現
-        public int elementKey_Index;	// 0:コンテナ名,1:アカウント名,2:階層表現,3:AdsPath
+        public int elementKey_Index;	// 0:アカウント名,1:コンテナ名,2:階層表現,3:AdsPath
         public bool g_objTypeFlg;
 
         // private
@@ -140,8 +140,8 @@ namespace ADW
             string hd2_2 = "";
             switch (elementKey_Index)
             {
-                case 0: hd2_2 = "コンテナ名)"; break;
-                case 1: hd2_2 = "アカウント名)"; break;
+                case 0: hd2_2 = "アカウント名)"; break;
+                case 1: hd2_2 = "コンテナ名)"; break;
                 case 2: hd2_2 = "階層表現)"; break;
                 case 3: hd2_2 = "AdsPath)"; break;
             }
