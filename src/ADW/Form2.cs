@@ -87,11 +87,13 @@ namespace ADW
 
         /// <summary>
         /// 機能を1回実行する。中止フラグを戻し、実行中は実行ボタンを止め、例外はエラーログへ。
+        /// 結果のリストビューは実行中は隠す (Mono の ListView は BeginUpdate 中の再描画で落ちるため)。
         /// </summary>
-        private void Run(string title, Action exec)
+        private void Run(string title, Action exec, ListView result)
         {
             abortFlag = false;
             foreach (Control c in runControls) c.Enabled = false;
+            if (result != null) result.Visible = false;
             try
             {
                 exec();
@@ -102,6 +104,7 @@ namespace ADW
             }
             finally
             {
+                if (result != null) result.Visible = true;
                 foreach (Control c in runControls) c.Enabled = true;
             }
         }
@@ -319,7 +322,7 @@ namespace ADW
                 | (dumpPcCheck.Checked ? addump.include_flg_pc : 0)
                 | (dumpOuCheck.Checked ? addump.include_flg_ou : 0)
                 | (dumpAnonCheck.Checked ? addump.include_flg_anon : 0);
-            Run("リスト出力", obj.exec);
+            Run("リスト出力", obj.exec, dumpListView);
         }
         #endregion
 
@@ -334,7 +337,7 @@ namespace ADW
             infoReadListView = AddResultList(page);
             infoReadMenuTab = new TabControl();
             infoReadMenuTab.Dock = DockStyle.Right;
-            infoReadMenuTab.Width = 420;
+            infoReadMenuTab.Width = 500;
             page.Controls.Add(infoReadMenuTab);
             string[] titles = { "ユーザ", "グループ", "コンピュータ", "OU" };
             string[] sections = { infoRead.user_Sec, infoRead.group_Sec, infoRead.pc_Sec, infoRead.ou_Sec };
@@ -355,9 +358,9 @@ namespace ADW
                 for (int j = 0; j < captions.Count(); j++)
                 {
                     CheckBox c = AddCheck(g, captions.Strings[j], false);
-                    c.Location = new Point(10 + 190 * (j % 2), 18 + 22 * (j / 2));
+                    c.Location = new Point(10 + 230 * (j % 2), 18 + 22 * (j / 2));
                 }
-                g.Size = new Size(390, 26 + 22 * ((captions.Count() + 1) / 2));
+                g.Size = new Size(470, 26 + 22 * ((captions.Count() + 1) / 2));
                 p.Controls.Add(g);
                 infoReadMenuTab.TabPages.Add(p);
             }
@@ -380,7 +383,7 @@ namespace ADW
             obj.read_excludeList = infoExcludeList.Items;
             infoReadListView.Clear();
             obj.infoReadListView = infoReadListView;
-            Run("情報収集", obj.exec);
+            Run("情報収集", obj.exec, infoReadListView);
         }
         #endregion
 
@@ -467,7 +470,7 @@ namespace ADW
             obj.mainKey_Index = grpMainKeyCombo.SelectedIndex;
             obj.elementKey_Index = grpElementKeyCombo.SelectedIndex;
             obj.g_objTypeFlg = grpInfoRead_objTypeCheck.Checked;
-            Run("グループ所属取得", obj.exec);
+            Run("グループ所属取得", obj.exec, grpInfoListView);
         }
         #endregion
 
@@ -479,6 +482,7 @@ namespace ADW
             TabPage page = AddPage("存在確認");
             existsTextBox = new TextBox();
             existsTextBox.Multiline = true;
+            existsTextBox.AcceptsReturn = true;
             existsTextBox.ScrollBars = ScrollBars.Both;
             existsTextBox.WordWrap = false;
             existsTextBox.Dock = DockStyle.Fill;
@@ -494,7 +498,7 @@ namespace ADW
             Wire(obj);
             TStringList l = new TStringList();
             l.Text = existsTextBox.Text;
-            Run("存在確認", delegate { obj.exec(ref l); });
+            Run("存在確認", delegate { obj.exec(ref l); }, null);
             existsTextBox.Text = l.Text;
         }
         #endregion
@@ -547,7 +551,7 @@ namespace ADW
             for (int i = 0; i < ntFlagChecks.Length; i++)
                 if (ntFlagChecks[i].Checked) obj.dumpflg |= ntFlags[i];
             obj.getInvalidMemberGrpFlg = ntInvalidGrpCheck.Checked;
-            Run("ｻｰﾊﾞﾛｰｶﾙﾀﾞﾝﾌﾟ", obj.exec);
+            Run("ｻｰﾊﾞﾛｰｶﾙﾀﾞﾝﾌﾟ", obj.exec, winNTdumpListView);
         }
         #endregion
 
