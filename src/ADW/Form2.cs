@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.DirectoryServices;
 using System.Windows.Forms;
+using AdsiEdit;
 
 namespace ADW
 {
@@ -30,6 +31,8 @@ namespace ADW
             grpInfoReadInit();
             existsCheckInit();
             winNTDumpInit();
+            csvEditInit();
+            ouCreateInit();
         }
 
         #region 共通部品 (ログ・エラーエントリ・中止・ステータス)
@@ -176,7 +179,7 @@ namespace ADW
             c.DropDownStyle = ComboBoxStyle.DropDownList;
             c.Width = width;
             c.Items.AddRange(items);
-            c.SelectedIndex = 0;
+            if (items.Length > 0) c.SelectedIndex = 0;
             parent.Controls.Add(c);
             return c;
         }
@@ -552,6 +555,154 @@ namespace ADW
                 if (ntFlagChecks[i].Checked) obj.dumpflg |= ntFlags[i];
             obj.getInvalidMemberGrpFlg = ntInvalidGrpCheck.Checked;
             Run("ｻｰﾊﾞﾛｰｶﾙﾀﾞﾝﾌﾟ", obj.exec, winNTdumpListView);
+        }
+        #endregion
+
+        #region 新規作成・一括編集 (newcreate, listedit, pcEdit, grpInfoEdit と preview)
+        internal ComboBox csvKindCombo;
+        internal ListView csvListView;
+        internal ComboBox[] csvColumnCombos;
+        private TextBox[] csvColumnTexts;
+        private preview csvPreview;
+        private string csvFileName;
+
+        private void csvEditInit()
+        {
+            TabPage page = AddPage("新規作成・一括編集");
+            csvListView = AddResultList(page);
+            csvListView.MultiSelect = false;
+            csvListView.HideSelection = false;
+            csvListView.SelectedIndexChanged += delegate
+            {
+                if (csvListView.SelectedItems.Count > 0) csvPreview.SelectedPreview(csvListView.SelectedItems[0], csvColumnTexts);
+            };
+            FlowLayoutPanel columns = AddFlow(page, DockStyle.Top);
+            int n = preview.get_max_item_static();
+            csvColumnCombos = new ComboBox[n];
+            csvColumnTexts = new TextBox[n];
+            for (int i = 0; i < n; i++)
+            {
+                FlowLayoutPanel col = AddFlow(columns, DockStyle.None);
+                col.FlowDirection = FlowDirection.TopDown;
+                csvColumnCombos[i] = AddCombo(col, 112);
+                csvColumnTexts[i] = AddText(col, 112, "");
+                csvColumnTexts[i].ReadOnly = true;
+            }
+            FlowLayoutPanel opt = AddFlow(page, DockStyle.Top);
+            csvKindCombo = AddCombo(opt, 150, "ユーザ作成", "グループ作成", "コンピュータ作成", "ユーザ情報編集", "コンピュータ編集", "グループ属性編集");
+            csvKindCombo.SelectedIndexChanged += delegate { if (csvFileName != null) csvOpen(csvFileName); };
+            AddButton(opt, "CSVを開く", delegate
+            {
+                OpenFileDialog dlg = new OpenFileDialog();
+                dlg.Filter = "CSV (*.csv)|*.csv|すべて (*.*)|*.*";
+                if (dlg.ShowDialog(this) == DialogResult.OK) csvOpen(dlg.FileName);
+                dlg.Dispose();
+            }, true);
+            AddButton(opt, "実行", delegate { csvEditRun(); }, true);
+        }
+
+        // 種類に合うプレビューを作り、列の割り当て候補を表のキーから作る
+        internal void csvOpen(string fn)
+        {
+            string sec;
+            switch (csvKindCombo.SelectedIndex)
+            {
+                case 0: csvPreview = new newcreate_preview(); sec = AdwParamValue.user_Sec; break;
+                case 1: csvPreview = new grpcreate_preview(); sec = AdwParamValue.group_Sec; break;
+                case 2: csvPreview = new pccreate_preview(); sec = AdwParamValue.pc_Sec; break;
+                case 3: csvPreview = new listedit_preview(); sec = AdwParamValue.user_Sec; break;
+                case 4: csvPreview = new pcedit_preview(); sec = AdwParamValue.pc_Sec; break;
+                default: csvPreview = new grpinfoedit_preview(); sec = AdwParamValue.group_Sec; break;
+            }
+            csvPreview.paramTable = paramTable;
+            TStringList k = new TStringList();
+            k.Text = paramTable.ReadKeys(sec);
+            csvPreview.cb_itm = new string[k.Count() + 1];
+            csvPreview.cb_itm[0] = preview.non_use;
+            for (int i = 0; i < k.Count(); i++) csvPreview.cb_itm[i + 1] = k.Strings[i];
+
+            csvFileName = fn;
+            csvListView.Clear();
+            for (int i = 0; i < csvColumnCombos.Length; i++)
+            {
+                csvColumnCombos[i].Items.Clear();
+                csvColumnTexts[i].Text = "";
+            }
+            csvColumnCombos[0].Items.Add("AdsPath");
+            csvColumnCombos[0].SelectedIndex = 0;
+            try
+            {
+                csvPreview.ColumnSetting(fn, csvColumnCombos);
+                if (csvPreview.ReadOnCSV(fn, csvListView, csvColumnTexts) < 0) errLogAdd(csvKindCombo.Text, "データがありません", fn, "");
+            }
+            catch (Exception ex)
+            {
+                errLogAdd(csvKindCombo.Text, ex.Message, fn, "");
+            }
+        }
+
+        internal void csvEditRun()
+        {
+            string[] param = new string[csvColumnCombos.Length];
+            for (int i = 0; i < param.Length; i++)
+                param[i] = csvColumnCombos[i].SelectedIndex >= 0 ? csvColumnCombos[i].Text : preview.non_use;
+            switch (csvKindCombo.SelectedIndex)
+            {
+                case 0:
+                case 1:
+                case 2:
+                    newcreate nc = new newcreate();
+                    Wire(nc);
+                    nc.AdsClass = csvKindCombo.SelectedIndex == 0 ? newcreate.user_Md : csvKindCombo.SelectedIndex == 1 ? newcreate.group_Md : newcreate.pc_Md;
+                    Run(csvKindCombo.Text, delegate { nc.exec(csvListView, param); }, null);
+                    break;
+                case 3:
+                    listedit le = new listedit();
+                    Wire(le);
+                    Run(csvKindCombo.Text, delegate { le.exec(csvListView, param); }, null);
+                    break;
+                case 4:
+                    pcEdit pe = new pcEdit();
+                    Wire(pe);
+                    Run(csvKindCombo.Text, delegate { pe.exec(csvListView, param); }, null);
+                    break;
+                default:
+                    grpInfoEdit ge = new grpInfoEdit();
+                    Wire(ge);
+                    Run(csvKindCombo.Text, delegate { ge.exec(csvListView, param); }, null);
+                    break;
+            }
+        }
+        #endregion
+
+        #region OU作成 (oucreate)
+        internal TextBox ouListTextBox, ouDomainTextBox;
+
+        private void ouCreateInit()
+        {
+            TabPage page = AddPage("OU作成");
+            ouListTextBox = new TextBox();
+            ouListTextBox.Multiline = true;
+            ouListTextBox.AcceptsReturn = true;
+            ouListTextBox.AcceptsTab = true;
+            ouListTextBox.ScrollBars = ScrollBars.Both;
+            ouListTextBox.WordWrap = false;
+            ouListTextBox.Dock = DockStyle.Fill;
+            page.Controls.Add(ouListTextBox);
+            FlowLayoutPanel opt = AddFlow(page, DockStyle.Top);
+            AddLabel(opt, "ドメイン");
+            ouDomainTextBox = AddText(opt, 200, "");
+            AddButton(opt, "実行", delegate { ouCreateRun(); }, true);
+            AddLabel(opt, "1行に1つのOU。タブの数で階層を表します");
+        }
+
+        internal void ouCreateRun()
+        {
+            oucreate obj = new oucreate();
+            Wire(obj);
+            TStringList l = new TStringList();
+            l.Text = ouListTextBox.Text;
+            Run("OU作成", delegate { obj.exec(l, ouDomainTextBox.Text.Trim()); }, null);
         }
         #endregion
 

@@ -102,10 +102,10 @@ namespace ADW
             int i;
             string dp;
 
+            param_ini = new MemIniFile(CommonFunc.crd + param_ini_FileName);
             Set_msgTitle();
 
             errEntryAdd("[" + msg_title + "]");
-            param_ini = new MemIniFile(CommonFunc.crd + param_ini_FileName);
             Set_JParam_to_EParam(ref param);
 
             for (i = 0; i < lv.Items.Count; i++)

@@ -9,12 +9,18 @@ namespace ADW.Tests
     {
         public const string Domain = "DC=example,DC=local";
 
+        static LdapConnection conn;
+
+        // 1本の接続を使い回す
         public static LdapConnection Connect()
         {
-            LdapConnection c = new LdapConnection();
-            c.Connect(Environment.GetEnvironmentVariable("ADW_LDAP_SERVER") ?? "localhost", 389);
-            c.Bind(3, Environment.GetEnvironmentVariable("ADW_LDAP_USER"), Environment.GetEnvironmentVariable("ADW_LDAP_PASSWORD"));
-            return c;
+            if (conn == null)
+            {
+                conn = new LdapConnection();
+                conn.Connect(Environment.GetEnvironmentVariable("ADW_LDAP_SERVER") ?? "localhost", 389);
+                conn.Bind(3, Environment.GetEnvironmentVariable("ADW_LDAP_USER"), Environment.GetEnvironmentVariable("ADW_LDAP_PASSWORD"));
+            }
+            return conn;
         }
 
         // 一意な名前の最上位 OU を作り直す
@@ -33,7 +39,22 @@ namespace ADW.Tests
             for (int i = 0; i < attrs.Length; i += 2) set.Add(new LdapAttribute(attrs[i], attrs[i + 1]));
             LdapConnection c = Connect();
             c.Add(new LdapEntry(dn, set));
-            c.Disconnect();
+        }
+
+        // 属性の値 (無ければ空の配列、オブジェクトが無ければ null)
+        public static string[] Values(string dn, string attr)
+        {
+            LdapConnection c = Connect();
+            try
+            {
+                LdapAttribute a = c.Read(dn, new[] { attr }).getAttribute(attr);
+                return a == null ? new string[0] : a.StringValueArray;
+            }
+            catch (LdapException e)
+            {
+                if (e.ResultCode == LdapException.NO_SUCH_OBJECT) return null;
+                throw;
+            }
         }
 
         public static void DeleteTree(string dn)
@@ -53,7 +74,6 @@ namespace ADW.Tests
             }
             dns.Sort((a, b) => b.Length.CompareTo(a.Length));
             foreach (string d in dns) c.Delete(d);
-            c.Disconnect();
         }
     }
 }
