@@ -605,16 +605,18 @@ namespace ADW
         internal void csvOpen(string fn)
         {
             string sec;
+            int type;
             switch (csvKindCombo.SelectedIndex)
             {
-                case 0: csvPreview = new newcreate_preview(); sec = AdwParamValue.user_Sec; break;
-                case 1: csvPreview = new grpcreate_preview(); sec = AdwParamValue.group_Sec; break;
-                case 2: csvPreview = new pccreate_preview(); sec = AdwParamValue.pc_Sec; break;
-                case 3: csvPreview = new listedit_preview(); sec = AdwParamValue.user_Sec; break;
-                case 4: csvPreview = new pcedit_preview(); sec = AdwParamValue.pc_Sec; break;
-                default: csvPreview = new grpinfoedit_preview(); sec = AdwParamValue.group_Sec; break;
+                case 0: csvPreview = new newcreate_preview(); sec = AdwParamValue.user_Sec; type = AdwParamValue.user_TypeIndex; break;
+                case 1: csvPreview = new grpcreate_preview(); sec = AdwParamValue.group_Sec; type = AdwParamValue.group_TypeIndex; break;
+                case 2: csvPreview = new pccreate_preview(); sec = AdwParamValue.pc_Sec; type = AdwParamValue.pc_TypeIndex; break;
+                case 3: csvPreview = new listedit_preview(); sec = AdwParamValue.user_Sec; type = AdwParamValue.user_TypeIndex; break;
+                case 4: csvPreview = new pcedit_preview(); sec = AdwParamValue.pc_Sec; type = AdwParamValue.pc_TypeIndex; break;
+                default: csvPreview = new grpinfoedit_preview(); sec = AdwParamValue.group_Sec; type = AdwParamValue.group_TypeIndex; break;
             }
             csvPreview.paramTable = paramTable;
+            csvPreview.typeIndex = type;
             TStringList k = new TStringList();
             k.Text = paramTable.ReadKeys(sec);
             csvPreview.cb_itm = new string[k.Count() + 1];

@@ -16,6 +16,7 @@ namespace ADW
         //クラス変数
         public IniFile paramTable;
         public string[] cb_itm;
+        public int typeIndex;       // 見出しの属性名を変換する表の種別 (0 ユーザ, 1 グループ, 2 コンピュータ)
 
         //プロパティ
         static int max_item = 10;
@@ -208,7 +209,7 @@ namespace ADW
             if (i == -1)
             {
                 //見つからなければ、取り込む項目名の変換を使って探す
-                param = CommonFunc.ParamTablePtr(0, param, paramTable);
+                param = CommonFunc.ParamTablePtr(typeIndex, param, paramTable);
                 i = cb.FindStringExact(param);
                 if (i == -1)
                 {
