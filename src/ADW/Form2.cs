@@ -39,14 +39,14 @@ namespace ADW
         internal void LogAdd(string sec, string mes, string dn, string opt_mes)
         {
             ListViewItem item = new ListViewItem(new string[] { sec, mes, dn, opt_mes });
-            logListView.Items.Add(item);
+            logListView.Items.Add(item).EnsureVisible();
         }
 
         internal void errLogAdd(string sec, string mes, string dn, string opt_mes)
         {
             ListViewItem item = new ListViewItem(new string[] { sec, mes, dn, opt_mes });
             item.ForeColor = Color.Red;
-            logListView.Items.Add(item);
+            logListView.Items.Add(item).EnsureVisible();
         }
 
         internal void errEntryAdd(string dn)
@@ -584,8 +584,8 @@ namespace ADW
             {
                 FlowLayoutPanel col = AddFlow(columns, DockStyle.None);
                 col.FlowDirection = FlowDirection.TopDown;
-                csvColumnCombos[i] = AddCombo(col, 112);
-                csvColumnTexts[i] = AddText(col, 112, "");
+                csvColumnCombos[i] = AddCombo(col, 104);
+                csvColumnTexts[i] = AddText(col, 104, "");
                 csvColumnTexts[i].ReadOnly = true;
             }
             FlowLayoutPanel opt = AddFlow(page, DockStyle.Top);
