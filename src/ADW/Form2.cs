@@ -33,6 +33,7 @@ namespace ADW
             winNTDumpInit();
             csvEditInit();
             ouCreateInit();
+            grpEditInit();
         }
 
         #region 共通部品 (ログ・エラーエントリ・中止・ステータス)
@@ -705,6 +706,78 @@ namespace ADW
             TStringList l = new TStringList();
             l.Text = ouListTextBox.Text;
             Run("OU作成", delegate { obj.exec(l, ouDomainTextBox.Text.Trim()); }, null);
+        }
+        #endregion
+
+        #region グループ所属編集 (grpedit, grpEditcrOu)
+        internal TextBox grpEditTextBox;
+        internal ComboBox grpEditModeCombo;
+        internal RadioButton grpEditCsvRadio, grpEditTabRadio;
+        internal CheckBox grpEditOuCheck;
+        private TextBox grpEditDescText;
+        private static readonly int[] grpEditModes = { 0, 1, 2, 10, 11, 12 };
+
+        private void grpEditInit()
+        {
+            TabPage page = AddPage("グループ所属編集");
+            grpEditTextBox = new TextBox();
+            grpEditTextBox.Multiline = true;
+            grpEditTextBox.AcceptsReturn = true;
+            grpEditTextBox.AcceptsTab = true;
+            grpEditTextBox.ScrollBars = ScrollBars.Both;
+            grpEditTextBox.WordWrap = false;
+            grpEditTextBox.Dock = DockStyle.Fill;
+            page.Controls.Add(grpEditTextBox);
+            grpEditDescText = new TextBox();
+            grpEditDescText.Multiline = true;
+            grpEditDescText.ReadOnly = true;
+            grpEditDescText.Dock = DockStyle.Right;
+            grpEditDescText.Width = 420;
+            page.Controls.Add(grpEditDescText);
+            FlowLayoutPanel opt = AddFlow(page, DockStyle.Top);
+            grpEditModeCombo = AddCombo(opt, 160, "グループへの所属", "グループからの脱退", "グループの上書き",
+                "グループメンバ追加", "グループメンバ削除", "グループメンバ上書き");
+            FlowLayoutPanel style = AddFlow(opt, DockStyle.None);
+            grpEditCsvRadio = new RadioButton();
+            grpEditCsvRadio.Text = "CSV形式";
+            grpEditCsvRadio.AutoSize = true;
+            grpEditCsvRadio.Checked = true;
+            style.Controls.Add(grpEditCsvRadio);
+            grpEditTabRadio = new RadioButton();
+            grpEditTabRadio.Text = "タブ形式";
+            grpEditTabRadio.AutoSize = true;
+            style.Controls.Add(grpEditTabRadio);
+            grpEditOuCheck = AddCheck(opt, "OU単位", false);
+            AddButton(opt, "実行", delegate { grpEditRun(); }, true);
+            grpEditModeCombo.SelectedIndexChanged += delegate { grpEditDesc(); };
+            grpEditCsvRadio.CheckedChanged += delegate { grpEditDesc(); };
+            grpEditOuCheck.CheckedChanged += delegate { grpEditDesc(); };
+            grpEditDesc();
+        }
+
+        private void grpEditDesc()
+        {
+            int mode = grpEditModes[grpEditModeCombo.SelectedIndex];
+            grpEditDescText.Text = grpEditOuCheck.Checked ? grpEditcrOu.getModeDescription(mode)
+                : grpedit.getModeDescription(grpEditCsvRadio.Checked, grpEditTabRadio.Checked, mode);
+        }
+
+        internal void grpEditRun()
+        {
+            int mode = grpEditModes[grpEditModeCombo.SelectedIndex];
+            if (grpEditOuCheck.Checked)
+            {
+                grpEditcrOu o = new grpEditcrOu();
+                Wire(o);
+                o.edit_mode = mode;
+                Run("グループ所属編集", delegate { o.exec(grpEditTextBox); }, null);
+                return;
+            }
+            grpedit g = new grpedit();
+            Wire(g);
+            g.list_mode = grpEditCsvRadio.Checked ? grpedit.csv_Md : grpedit.tab_Md;
+            g.edit_mode = mode;
+            Run("グループ所属編集", delegate { g.exec(grpEditTextBox); }, null);
         }
         #endregion
 

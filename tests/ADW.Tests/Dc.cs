@@ -57,6 +57,17 @@ namespace ADW.Tests
             }
         }
 
+        // nTSecurityDescriptor の DACL (SD フラグ制御 0x4)
+        public static System.Security.AccessControl.RawAcl Dacl(string dn)
+        {
+            LdapSearchConstraints cons = new LdapSearchConstraints();
+            cons.setControls(new LdapControl("1.2.840.113556.1.4.801", true, new sbyte[] { 0x30, 3, 2, 1, 4 }));
+            sbyte[] v = Connect().Read(dn, new[] { "nTSecurityDescriptor" }, cons).getAttribute("nTSecurityDescriptor").ByteValue;
+            byte[] b = new byte[v.Length];
+            Buffer.BlockCopy(v, 0, b, 0, v.Length);
+            return new System.Security.AccessControl.RawSecurityDescriptor(b, 0).DiscretionaryAcl;
+        }
+
         public static void DeleteTree(string dn)
         {
             LdapConnection c = Connect();

@@ -94,5 +94,112 @@ namespace ADW.Tests
             Assert.NotNull(Dc.Values("OU=nest3," + ou, "ou"));
             Assert.Null(Dc.Values("OU=deep,OU=nest3," + ou, "ou"));
         }
+    
+
+        static bool HasAce(string dn, string sid, System.Security.AccessControl.AceQualifier q, System.Guid objectType)
+        {
+            foreach (System.Security.AccessControl.GenericAce a in Dc.Dacl(dn))
+            {
+                System.Security.AccessControl.QualifiedAce k = a as System.Security.AccessControl.QualifiedAce;
+                System.Security.AccessControl.ObjectAce o = a as System.Security.AccessControl.ObjectAce;
+                if (k != null && k.SecurityIdentifier.Value == sid && k.AceQualifier == q
+                    && (objectType == System.Guid.Empty ? o == null : o != null && o.ObjectAceType == objectType))
+                    return true;
+            }
+            return false;
+        }
+
+        static string Sid(string dn)
+        {
+            sbyte[] v = Dc.Connect().Read(dn, new[] { "objectSid" }).getAttribute("objectSid").ByteValue;
+            byte[] b = new byte[v.Length];
+            System.Buffer.BlockCopy(v, 0, b, 0, v.Length);
+            return new System.Security.Principal.SecurityIdentifier(b, 0).Value;
+        }
+
+        [Fact]
+        public void User_list_edit_changes_attributes_flags_ACL_expiry_logon_hours_manager_and_phonetic_name()
+        {
+            Dc.Add("CN=le_boss," + ou, "user", "sAMAccountName", "le_boss");
+            Dc.Add("CN=le_u1," + ou, "user", "sAMAccountName", "le_u1");
+            RunCsv(3, Csv("edit.csv",
+                "#AdsPath,パスワード,info,accountdisabled,パスワードを変更できない,パスワードは無期限,accountexpirationdate,logonHours,manager,msDS-PhoneticDisplayName",
+                "\"LDAP://CN=le_u1," + ou + "\",Passw0rd!e,一行目\\N\\二行目,true,true,true,2030/03/31,日0-24/月9-17,\"CN=le_boss," + ou + "\",やまだ",
+                "\"LDAP://CN=le_none," + ou + "\",Passw0rd!e,x,,,,,,,"));
+            string u = "CN=le_u1," + ou;
+            Assert.Equal(new[] { "一行目\r\n二行目" }, Dc.Values(u, "info"));
+            int uac = int.Parse(Dc.Values(u, "userAccountControl")[0]);
+            Assert.Equal(0x10002, uac & 0x10002);
+            Assert.True(HasAce(u, "S-1-1-0", System.Security.AccessControl.AceQualifier.AccessDenied, new System.Guid("ab721a53-1e2f-11d0-9819-00aa0040529b")));
+            Assert.Equal(System.DateTime.Parse("2030/04/01").ToFileTime().ToString(), Dc.Values(u, "accountExpires")[0]);
+            Assert.NotEmpty(Dc.Values(u, "logonHours"));
+            Assert.Equal(new[] { "CN=le_boss," + ou }, Dc.Values(u, "manager"));
+            Assert.Equal(new[] { "やまだ" }, Dc.Values(u, "msDS-PhoneticDisplayName"));
+            Assert.NotEqual("0", Dc.Values(u, "pwdLastSet")[0]);
+        }
+
+        [Fact]
+        public void Computer_edit_sets_manager_disabled_and_the_managing_account_ACE()
+        {
+            Dc.Add("CN=pe_admin," + ou, "user", "sAMAccountName", "pe_admin");
+            Dc.Add("CN=pe_pc1," + ou, "computer", "sAMAccountName", "pe_pc1$", "userAccountControl", "4096");
+            RunCsv(4, Csv("pcedit.csv",
+                "#AdsPath,managedBy,accountdisabled,管理アカウント",
+                "\"LDAP://CN=pe_pc1," + ou + "\",\"CN=pe_admin," + ou + "\",true,EXAMPLE\\pe_admin",
+                "\"LDAP://CN=pe_none," + ou + "\",,true,"));
+            string pc = "CN=pe_pc1," + ou;
+            Assert.Equal(new[] { "CN=pe_admin," + ou }, Dc.Values(pc, "managedBy"));
+            Assert.Equal(4098, int.Parse(Dc.Values(pc, "userAccountControl")[0]));
+            Assert.True(HasAce(pc, Sid("CN=pe_admin," + ou), System.Security.AccessControl.AceQualifier.AccessAllowed, System.Guid.Empty));
+        }
+
+        [Fact]
+        public void Group_attribute_edit_changes_scope_type_manager_and_info()
+        {
+            Dc.Add("CN=ge_boss," + ou, "user", "sAMAccountName", "ge_boss");
+            Dc.Add("CN=ge_g1," + ou, "group", "sAMAccountName", "ge_g1");
+            RunCsv(5, Csv("grpedit.csv",
+                "#AdsPath,グループの範囲,グループの種類,managedBy,info",
+                "\"LDAP://CN=ge_g1," + ou + "\",ドメインローカルグループ,配布グループ,\"CN=ge_boss," + ou + "\",説明",
+                "\"LDAP://CN=ge_none," + ou + "\",不明な範囲,,,"));
+            string g = "CN=ge_g1," + ou;
+            Assert.Equal(new[] { "4" }, Dc.Values(g, "groupType"));
+            Assert.Equal(new[] { "CN=ge_boss," + ou }, Dc.Values(g, "managedBy"));
+            Assert.Equal(new[] { "説明" }, Dc.Values(g, "info"));
+        }
+
+        [Fact]
+        public void Group_membership_edit_joins_adds_removes_and_works_per_OU()
+        {
+            Dc.Add("CN=gm_u1," + ou, "user", "sAMAccountName", "gm_u1");
+            Dc.Add("CN=gm_u2," + ou, "user", "sAMAccountName", "gm_u2");
+            Dc.Add("CN=gm_g1," + ou, "group", "sAMAccountName", "gm_g1");
+            Dc.Add("CN=gm_g2," + ou, "group", "sAMAccountName", "gm_g2");
+            string u1 = "CN=gm_u1," + ou, u2 = "CN=gm_u2," + ou, g1 = "CN=gm_g1," + ou, g2 = "CN=gm_g2," + ou;
+
+            f.grpEditModeCombo.SelectedIndex = 0;
+            f.grpEditCsvRadio.Checked = true;
+            f.grpEditTextBox.Text = "\"LDAP://" + u1 + "\",gm_g1,gm_g2,nosuchgroup";
+            f.grpEditRun();
+            Assert.Equal(new[] { u1 }, Dc.Values(g1, "member"));
+            Assert.Equal(new[] { u1 }, Dc.Values(g2, "member"));
+
+            f.grpEditModeCombo.SelectedIndex = 3;
+            f.grpEditTabRadio.Checked = true;
+            f.grpEditTextBox.Text = "\"LDAP://" + g1 + "\"\r\n\tgm_u2";
+            f.grpEditRun();
+            Assert.Equal(2, Dc.Values(g1, "member").Length);
+
+            f.grpEditModeCombo.SelectedIndex = 4;
+            f.grpEditTextBox.Text = "\"LDAP://" + g1 + "\"\r\n\tgm_u1";
+            f.grpEditRun();
+            Assert.Equal(new[] { u2 }, Dc.Values(g1, "member"));
+
+            f.grpEditModeCombo.SelectedIndex = 0;
+            f.grpEditOuCheck.Checked = true;
+            f.grpEditTextBox.Text = "LDAP://" + ou;
+            f.grpEditRun();
+            Assert.Equal(2, Dc.Values(g2, "member").Length);
+        }
     }
 }
