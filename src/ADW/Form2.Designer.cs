@@ -217,7 +217,7 @@ namespace ADW
         private System.Windows.Forms.TabControl mainTab;
         private System.Windows.Forms.TabControl logTab;
         private System.Windows.Forms.TabPage logPage;
-        private System.Windows.Forms.ListView logListView;
+        internal System.Windows.Forms.ListView logListView;
         private System.Windows.Forms.ColumnHeader logSecColumn;
         private System.Windows.Forms.ColumnHeader logMesColumn;
         private System.Windows.Forms.ColumnHeader logDnColumn;

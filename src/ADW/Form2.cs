@@ -34,6 +34,8 @@ namespace ADW
             csvEditInit();
             ouCreateInit();
             grpEditInit();
+            exportInit();
+            importInit();
         }
 
         #region 共通部品 (ログ・エラーエントリ・中止・ステータス)
@@ -86,6 +88,16 @@ namespace ADW
             obj.errLogAdd = errLogAdd;
             obj.errEntryAdd = errEntryAdd;
             obj.AbortCheck = AbortCheck;
+            obj.paramTable = paramTable;
+        }
+
+        private void Wire(exp_imp_domain obj, TextBox panelLog)
+        {
+            obj.LogAdd = LogAdd;
+            obj.errLogAdd = errLogAdd;
+            obj.AbortCheck = AbortCheck;
+            obj.StatusPanelUpdate = StatusPanelUpdate;
+            obj.exp_imp_LogTextBox = panelLog;
             obj.paramTable = paramTable;
         }
 
@@ -778,6 +790,127 @@ namespace ADW
             g.list_mode = grpEditCsvRadio.Checked ? grpedit.csv_Md : grpedit.tab_Md;
             g.edit_mode = mode;
             Run("グループ所属編集", delegate { g.exec(grpEditTextBox); }, null);
+        }
+        #endregion
+
+        #region ドメインエクスポート (export_domain)
+        internal ListBox exportSelectList, exportExcludeList;
+        internal CheckBox exportOuCheck, exportUserCheck, exportGroupCheck, exportPcCheck, exportMemberCheck;
+        internal TextBox exportFolderText;
+        private TextBox exportLogText;
+
+        private TextBox AddPanelLog(Control parent)
+        {
+            TextBox t = new TextBox();
+            t.Multiline = true;
+            t.ReadOnly = true;
+            t.ScrollBars = ScrollBars.Both;
+            t.Dock = DockStyle.Fill;
+            parent.Controls.Add(t);
+            return t;
+        }
+
+        private void exportInit()
+        {
+            TabPage page = AddPage("ドメインエクスポート");
+            exportLogText = AddPanelLog(page);
+            FlowLayoutPanel opt = AddFlow(page, DockStyle.Top);
+            exportOuCheck = AddCheck(opt, "OU", true);
+            exportUserCheck = AddCheck(opt, "ユーザ", true);
+            exportGroupCheck = AddCheck(opt, "グループ", true);
+            exportPcCheck = AddCheck(opt, "コンピュータ", true);
+            exportMemberCheck = AddCheck(opt, "グループメンバシップ", true);
+            AddLabel(opt, "出力フォルダ");
+            exportFolderText = AddText(opt, 260, "");
+            AddButton(opt, "参照", delegate
+            {
+                FolderBrowserDialog dlg = new FolderBrowserDialog();
+                if (dlg.ShowDialog(this) == DialogResult.OK) exportFolderText.Text = dlg.SelectedPath;
+                dlg.Dispose();
+            }, true);
+            AddButton(opt, "実行", delegate { exportRun(); }, true);
+            AddPathLists(page, out exportSelectList, out exportExcludeList);
+        }
+
+        internal void exportRun()
+        {
+            string folder = exportFolderText.Text.TrimEnd('\\', '/');
+            if (!System.IO.Directory.Exists(folder))
+            {
+                errLogAdd("エクスポート", "出力フォルダが存在しません", folder, "");
+                return;
+            }
+            export_domain obj = new export_domain();
+            Wire(obj, exportLogText);
+            obj.select_listbox = exportSelectList.Items;
+            obj.exclude_listbox = exportExcludeList.Items;
+            obj.export_flg_ou = exportOuCheck.Checked;
+            obj.export_flg_user = exportUserCheck.Checked;
+            obj.export_flg_group = exportGroupCheck.Checked;
+            obj.export_flg_pc = exportPcCheck.Checked;
+            obj.export_flg_group_membership = exportMemberCheck.Checked;
+            Run("エクスポート", delegate { obj.exec(folder); }, null);
+        }
+        #endregion
+
+        #region ドメインインポート (import_domain)
+        internal TextBox importFileText;
+        internal CheckBox importOuCheck, importUserCheck, importGroupCheck, importPcCheck, importMemberCheck, importContinueCheck;
+        private TextBox importInfoText, importLogText;
+
+        private void importInit()
+        {
+            TabPage page = AddPage("ドメインインポート");
+            importLogText = AddPanelLog(page);
+            importInfoText = new TextBox();
+            importInfoText.Multiline = true;
+            importInfoText.ReadOnly = true;
+            importInfoText.Dock = DockStyle.Top;
+            importInfoText.Height = 90;
+            page.Controls.Add(importInfoText);
+            FlowLayoutPanel opt = AddFlow(page, DockStyle.Top);
+            importOuCheck = AddCheck(opt, import_domain.import_j_str_ou, false);
+            importUserCheck = AddCheck(opt, import_domain.import_j_str_user, false);
+            importGroupCheck = AddCheck(opt, import_domain.import_j_str_group, false);
+            importPcCheck = AddCheck(opt, import_domain.import_j_str_computer, false);
+            importMemberCheck = AddCheck(opt, import_domain.import_j_str_groupmenbership, false);
+            importContinueCheck = AddCheck(opt, "警告で止めない", false);
+            AddLabel(opt, "adw.exp");
+            importFileText = AddText(opt, 300, "");
+            importFileText.ReadOnly = true;
+            AddButton(opt, "開く", delegate
+            {
+                OpenFileDialog dlg = new OpenFileDialog();
+                dlg.Filter = "adw.exp|adw.exp|すべて (*.*)|*.*";
+                if (dlg.ShowDialog(this) == DialogResult.OK) importOpen(dlg.FileName);
+                dlg.Dispose();
+            }, true);
+            AddButton(opt, "実行", delegate { importRun(); }, true);
+        }
+
+        // adw.exp の内容を示し、含まれるものだけチェックできるようにする
+        internal void importOpen(string fn)
+        {
+            TStringList msg = new TStringList();
+            int flg = 0;
+            importFileText.Text = fn;
+            importInfoText.Text = import_domain.open_exportFile(fn, ref flg, ref msg) + "\r\n" + msg.Text;
+            CheckBox[] checks = { importOuCheck, importUserCheck, importGroupCheck, importPcCheck, importMemberCheck };
+            for (int i = 0; i < checks.Length; i++) checks[i].Enabled = checks[i].Checked = (flg & (1 << i)) != 0;
+        }
+
+        internal void importRun()
+        {
+            if (importFileText.Text == "") return;
+            import_domain obj = new import_domain();
+            Wire(obj, importLogText);
+            obj.import_flg_ou = importOuCheck.Checked;
+            obj.import_flg_user = importUserCheck.Checked;
+            obj.import_flg_group = importGroupCheck.Checked;
+            obj.import_flg_pc = importPcCheck.Checked;
+            obj.import_flg_group_membership = importMemberCheck.Checked;
+            obj.warning_ContinueFlg = importContinueCheck.Checked;
+            Run("インポート", delegate { obj.exec(importFileText.Text); }, null);
         }
         #endregion
 

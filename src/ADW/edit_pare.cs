@@ -289,6 +289,7 @@ namespace ADW
             if (user_list.Count() <= 1)
                 return 0;
 
+            param_ini = new MemIniFile(CommonFunc.crd + param_ini_FileName);
             Set_msgTitle();
 
             ReadOnCSV(user_list, lv);
@@ -296,7 +297,6 @@ namespace ADW
             string[] param = GetHeader(user_list);
             Set_JParam_to_EParam_interface(ref param);
 
-            param_ini = new MemIniFile(CommonFunc.crd + param_ini_FileName);
             string DomainPath;
             for (int i = 0; i < lv.Items.Count; i++)
             {

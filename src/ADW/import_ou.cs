@@ -31,7 +31,7 @@ namespace ADW
             // 親関数をデリゲートで使用できなくしているため
             // ここで再実装する
             base.LogAdd = LogAdd_internal;
-            base.errLogAdd = LogAdd_internal;
+            base.errLogAdd = errLogAdd_internal;
         }
 
         /// <summary>

@@ -1,0 +1,86 @@
+using System.IO;
+using System.Text;
+using ADW;
+using Xunit;
+
+namespace ADW.Tests
+{
+    // ドメインエクスポートとインポート：OU ツリーを書き出し、消して、読み戻す
+    public class ExportImportTests
+    {
+        [Fact]
+        public void Exported_OU_tree_comes_back_with_users_groups_computers_and_memberships()
+        {
+            string dir = TestEnv.Start();
+            string ou = Dc.NewOu("ADWExp");
+            try
+            {
+                Dc.Add("OU=Sub," + ou, "organizationalUnit");
+                Dc.Add("CN=ex_u1," + ou, "user", "sAMAccountName", "ex_u1", "homeDirectory", "\\\\srv\\home\\ex_u1");
+                Dc.Add("CN=ex_u2,OU=Sub," + ou, "user", "sAMAccountName", "ex_u2");
+                Dc.Add("CN=ex_pc1,OU=Sub," + ou, "computer", "sAMAccountName", "EX_PC1$");
+                Dc.Add("CN=ex_g1," + ou, "group", "sAMAccountName", "ex_g1",
+                    "member", "CN=ex_u1," + ou);
+                Dc.Add("CN=ex_g2,OU=Sub," + ou, "group", "sAMAccountName", "ex_g2", "groupType", "-2147483644",
+                    "member", "CN=ex_u2,OU=Sub," + ou);
+                Form2 f = new Form2();
+                string folder = dir + "exp";
+                Directory.CreateDirectory(folder);
+                f.exportSelectList.Items.Add("LDAP://" + ou);
+                f.exportFolderText.Text = folder;
+                f.exportRun();
+                foreach (string dat in new[] { "ou.dat", "user.dat", "group.dat", "computer.dat", "groupmember.dat" })
+                    Assert.True(File.Exists(Path.Combine(folder, dat)), dat);
+
+                Dc.DeleteTree(ou);
+                f.importOpen(Path.Combine(folder, "adw.exp"));
+                Assert.True(f.importOuCheck.Checked && f.importUserCheck.Checked && f.importGroupCheck.Checked
+                    && f.importPcCheck.Checked && f.importMemberCheck.Checked);
+                f.importContinueCheck.Checked = true;
+                f.importRun();
+
+                Assert.NotNull(Dc.Values("OU=Sub," + ou, "ou"));
+                Assert.Equal(new[] { "ex_u2" }, Dc.Values("CN=ex_u2,OU=Sub," + ou, "sAMAccountName"));
+                Assert.Equal(new[] { "\\\\srv\\home\\ex_u1" }, Dc.Values("CN=ex_u1," + ou, "homeDirectory"));
+                Assert.Equal(new[] { "EX_PC1$" }, Dc.Values("CN=ex_pc1,OU=Sub," + ou, "sAMAccountName"));
+                Assert.Equal(new[] { "-2147483644" }, Dc.Values("CN=ex_g2,OU=Sub," + ou, "groupType"));
+                Assert.Equal(new[] { "CN=ex_u1," + ou }, Dc.Values("CN=ex_g1," + ou, "member"));
+                Assert.Equal(new[] { "CN=ex_u2,OU=Sub," + ou }, Dc.Values("CN=ex_g2,OU=Sub," + ou, "member"));
+                string pw = File.ReadAllText(Path.Combine(folder, "import_user_password1.csv"), Encoding.GetEncoding("Shift_JIS"));
+                Assert.StartsWith("#AdsPath,ユーザログオン名(Win2000以前),パスワード", pw);
+                Assert.Contains("\"LDAP://CN=ex_u1," + ou + "\",ex_u1,", pw);
+            }
+            finally
+            {
+                Dc.DeleteTree(ou);
+            }
+        }
+    
+
+        [Fact]
+        public void OU_import_reports_a_skipped_level_as_an_error()
+        {
+            string dir = TestEnv.Start();
+            string folder = dir + "bad";
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "adw.exp"), "[general]\r\ndomain=example.local\r\n[ou]\r\n1=ou.dat\r\n");
+            File.WriteAllText(Path.Combine(folder, "ou.dat"), "example.local\r\n\tADWImpBad\r\n\t\t\tSkip\r\n");
+            try
+            {
+                Form2 f = new Form2();
+                f.importOpen(Path.Combine(folder, "adw.exp"));
+                f.importContinueCheck.Checked = true;
+                f.importRun();
+                Assert.NotNull(Dc.Values("OU=ADWImpBad," + Dc.Domain, "ou"));
+                System.Windows.Forms.ListViewItem e = null;
+                foreach (System.Windows.Forms.ListViewItem i in f.logListView.Items)
+                    if (i.SubItems[1].Text == "連続したタブが見つかりました") e = i;
+                Assert.Equal(System.Drawing.Color.Red, e.ForeColor);
+            }
+            finally
+            {
+                Dc.DeleteTree("OU=ADWImpBad," + Dc.Domain);
+            }
+        }
+    }
+}
