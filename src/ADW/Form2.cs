@@ -992,6 +992,12 @@ namespace ADW
             dirTreeRun(e.Node);
         }
 
+        // 読み込み後に自分で開くノードは読み直さない
+        private void ouTreeView_BeforeExpand(object sender, TreeViewCancelEventArgs e)
+        {
+            if (e.Node != adt.pre) dirTreeRun(e.Node);
+        }
+
         private void filterComboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
             if (ouTreeView.SelectedNode != null) dirTreeRun(ouTreeView.SelectedNode);
