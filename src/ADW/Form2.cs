@@ -216,6 +216,20 @@ namespace ADW
             return l;
         }
 
+        // 複数行のテキスト。input なら改行とタブを入力でき、折り返さない。そうでなければ表示だけ
+        private TextBox AddMultiText(Control parent, DockStyle dock, bool input)
+        {
+            TextBox t = new TextBox();
+            t.Multiline = true;
+            t.ScrollBars = ScrollBars.Both;
+            t.Dock = dock;
+            t.ReadOnly = !input;
+            t.AcceptsReturn = t.AcceptsTab = input;
+            t.WordWrap = !input;
+            parent.Controls.Add(t);
+            return t;
+        }
+
         // 結果表示のリストビュー (ページの残りを埋める。最初に追加する)
         private ListView AddResultList(Control parent)
         {
@@ -267,10 +281,10 @@ namespace ADW
             excludeList = exc;
         }
 
-        private string AskSaveFile()
+        // ファイルを選ばせる (取り消しなら null)
+        private string AskFile(FileDialog dlg, string filter)
         {
-            SaveFileDialog dlg = new SaveFileDialog();
-            dlg.Filter = "CSV (*.csv)|*.csv|テキスト (*.txt)|*.txt|すべて (*.*)|*.*";
+            dlg.Filter = filter;
             string fn = dlg.ShowDialog(this) == DialogResult.OK ? dlg.FileName : null;
             dlg.Dispose();
             return fn;
@@ -279,7 +293,7 @@ namespace ADW
         private void SaveList(ListView lv, Action<string, ListView> save)
         {
             if (lv.Columns.Count == 0) return;
-            string fn = AskSaveFile();
+            string fn = AskFile(new SaveFileDialog(), "CSV (*.csv)|*.csv|テキスト (*.txt)|*.txt|すべて (*.*)|*.*");
             if (fn != null) save(fn, lv);
         }
         #endregion
@@ -295,12 +309,8 @@ namespace ADW
         {
             TabPage page = AddPage("リスト出力");
             dumpListView = AddResultList(page);
-            dumpSampleText = new TextBox();
-            dumpSampleText.Multiline = true;
-            dumpSampleText.ReadOnly = true;
-            dumpSampleText.Dock = DockStyle.Right;
+            dumpSampleText = AddMultiText(page, DockStyle.Right, false);
             dumpSampleText.Width = 260;
-            page.Controls.Add(dumpSampleText);
             FlowLayoutPanel opt = AddFlow(page, DockStyle.Top);
             dumpModeCombo = AddCombo(opt, 110, "DN形式", "階層形式", "CSV形式", "ツリー形式");
             dumpTypeCheck = AddCheck(opt, "種別を出力", true);
@@ -426,13 +436,8 @@ namespace ADW
         {
             TabPage page = AddPage("グループ所属取得");
             grpInfoListView = AddResultList(page);
-            grpSampleText = new TextBox();
-            grpSampleText.Multiline = true;
-            grpSampleText.ReadOnly = true;
-            grpSampleText.ScrollBars = ScrollBars.Both;
-            grpSampleText.Dock = DockStyle.Right;
+            grpSampleText = AddMultiText(page, DockStyle.Right, false);
             grpSampleText.Width = 300;
-            page.Controls.Add(grpSampleText);
             FlowLayoutPanel opt2 = AddFlow(page, DockStyle.Top);
             AddLabel(opt2, "主キー");
             grpMainKeyCombo = AddCombo(opt2, 130, "AdsPath", "コンテナ名", "階層表現", "親DN,コンテナ名");
@@ -496,13 +501,7 @@ namespace ADW
         private void existsCheckInit()
         {
             TabPage page = AddPage("存在確認");
-            existsTextBox = new TextBox();
-            existsTextBox.Multiline = true;
-            existsTextBox.AcceptsReturn = true;
-            existsTextBox.ScrollBars = ScrollBars.Both;
-            existsTextBox.WordWrap = false;
-            existsTextBox.Dock = DockStyle.Fill;
-            page.Controls.Add(existsTextBox);
+            existsTextBox = AddMultiText(page, DockStyle.Fill, true);
             FlowLayoutPanel opt = AddFlow(page, DockStyle.Top);
             AddButton(opt, "実行", delegate { existsCheckRun(); }, true);
             AddLabel(opt, "1行に1パス。実行後は存在しないパスが残ります");
@@ -606,10 +605,8 @@ namespace ADW
             csvKindCombo.SelectedIndexChanged += delegate { if (csvFileName != null) csvOpen(csvFileName); };
             AddButton(opt, "CSVを開く", delegate
             {
-                OpenFileDialog dlg = new OpenFileDialog();
-                dlg.Filter = "CSV (*.csv)|*.csv|すべて (*.*)|*.*";
-                if (dlg.ShowDialog(this) == DialogResult.OK) csvOpen(dlg.FileName);
-                dlg.Dispose();
+                string fn = AskFile(new OpenFileDialog(), "CSV (*.csv)|*.csv|すべて (*.*)|*.*");
+                if (fn != null) csvOpen(fn);
             }, true);
             AddButton(opt, "実行", delegate { csvEditRun(); }, true);
         }
@@ -696,14 +693,7 @@ namespace ADW
         private void ouCreateInit()
         {
             TabPage page = AddPage("OU作成");
-            ouListTextBox = new TextBox();
-            ouListTextBox.Multiline = true;
-            ouListTextBox.AcceptsReturn = true;
-            ouListTextBox.AcceptsTab = true;
-            ouListTextBox.ScrollBars = ScrollBars.Both;
-            ouListTextBox.WordWrap = false;
-            ouListTextBox.Dock = DockStyle.Fill;
-            page.Controls.Add(ouListTextBox);
+            ouListTextBox = AddMultiText(page, DockStyle.Fill, true);
             FlowLayoutPanel opt = AddFlow(page, DockStyle.Top);
             AddLabel(opt, "ドメイン");
             ouDomainTextBox = AddText(opt, 200, "");
@@ -732,20 +722,9 @@ namespace ADW
         private void grpEditInit()
         {
             TabPage page = AddPage("グループ所属編集");
-            grpEditTextBox = new TextBox();
-            grpEditTextBox.Multiline = true;
-            grpEditTextBox.AcceptsReturn = true;
-            grpEditTextBox.AcceptsTab = true;
-            grpEditTextBox.ScrollBars = ScrollBars.Both;
-            grpEditTextBox.WordWrap = false;
-            grpEditTextBox.Dock = DockStyle.Fill;
-            page.Controls.Add(grpEditTextBox);
-            grpEditDescText = new TextBox();
-            grpEditDescText.Multiline = true;
-            grpEditDescText.ReadOnly = true;
-            grpEditDescText.Dock = DockStyle.Right;
+            grpEditTextBox = AddMultiText(page, DockStyle.Fill, true);
+            grpEditDescText = AddMultiText(page, DockStyle.Right, false);
             grpEditDescText.Width = 420;
-            page.Controls.Add(grpEditDescText);
             FlowLayoutPanel opt = AddFlow(page, DockStyle.Top);
             grpEditModeCombo = AddCombo(opt, 160, "グループへの所属", "グループからの脱退", "グループの上書き",
                 "グループメンバ追加", "グループメンバ削除", "グループメンバ上書き");
@@ -799,21 +778,10 @@ namespace ADW
         internal TextBox exportFolderText;
         private TextBox exportLogText;
 
-        private TextBox AddPanelLog(Control parent)
-        {
-            TextBox t = new TextBox();
-            t.Multiline = true;
-            t.ReadOnly = true;
-            t.ScrollBars = ScrollBars.Both;
-            t.Dock = DockStyle.Fill;
-            parent.Controls.Add(t);
-            return t;
-        }
-
         private void exportInit()
         {
             TabPage page = AddPage("ドメインエクスポート");
-            exportLogText = AddPanelLog(page);
+            exportLogText = AddMultiText(page, DockStyle.Fill, false);
             FlowLayoutPanel opt = AddFlow(page, DockStyle.Top);
             exportOuCheck = AddCheck(opt, "OU", true);
             exportUserCheck = AddCheck(opt, "ユーザ", true);
@@ -861,13 +829,9 @@ namespace ADW
         private void importInit()
         {
             TabPage page = AddPage("ドメインインポート");
-            importLogText = AddPanelLog(page);
-            importInfoText = new TextBox();
-            importInfoText.Multiline = true;
-            importInfoText.ReadOnly = true;
-            importInfoText.Dock = DockStyle.Top;
+            importLogText = AddMultiText(page, DockStyle.Fill, false);
+            importInfoText = AddMultiText(page, DockStyle.Top, false);
             importInfoText.Height = 90;
-            page.Controls.Add(importInfoText);
             FlowLayoutPanel opt = AddFlow(page, DockStyle.Top);
             importOuCheck = AddCheck(opt, import_domain.import_j_str_ou, false);
             importUserCheck = AddCheck(opt, import_domain.import_j_str_user, false);
@@ -880,10 +844,8 @@ namespace ADW
             importFileText.ReadOnly = true;
             AddButton(opt, "開く", delegate
             {
-                OpenFileDialog dlg = new OpenFileDialog();
-                dlg.Filter = "adw.exp|adw.exp|すべて (*.*)|*.*";
-                if (dlg.ShowDialog(this) == DialogResult.OK) importOpen(dlg.FileName);
-                dlg.Dispose();
+                string fn = AskFile(new OpenFileDialog(), "adw.exp|adw.exp|すべて (*.*)|*.*");
+                if (fn != null) importOpen(fn);
             }, true);
             AddButton(opt, "実行", delegate { importRun(); }, true);
         }

@@ -62,10 +62,20 @@ namespace ADW.Tests
         {
             LdapSearchConstraints cons = new LdapSearchConstraints();
             cons.setControls(new LdapControl("1.2.840.113556.1.4.801", true, new sbyte[] { 0x30, 3, 2, 1, 4 }));
-            sbyte[] v = Connect().Read(dn, new[] { "nTSecurityDescriptor" }, cons).getAttribute("nTSecurityDescriptor").ByteValue;
+            return new System.Security.AccessControl.RawSecurityDescriptor(Bytes(dn, "nTSecurityDescriptor", cons), 0).DiscretionaryAcl;
+        }
+
+        public static string Sid(string dn)
+        {
+            return new System.Security.Principal.SecurityIdentifier(Bytes(dn, "objectSid", null), 0).Value;
+        }
+
+        static byte[] Bytes(string dn, string attr, LdapSearchConstraints cons)
+        {
+            sbyte[] v = Connect().Read(dn, new[] { attr }, cons).getAttribute(attr).ByteValue;
             byte[] b = new byte[v.Length];
             Buffer.BlockCopy(v, 0, b, 0, v.Length);
-            return new System.Security.AccessControl.RawSecurityDescriptor(b, 0).DiscretionaryAcl;
+            return b;
         }
 
         public static void DeleteTree(string dn)

@@ -109,14 +109,6 @@ namespace ADW.Tests
             return false;
         }
 
-        static string Sid(string dn)
-        {
-            sbyte[] v = Dc.Connect().Read(dn, new[] { "objectSid" }).getAttribute("objectSid").ByteValue;
-            byte[] b = new byte[v.Length];
-            System.Buffer.BlockCopy(v, 0, b, 0, v.Length);
-            return new System.Security.Principal.SecurityIdentifier(b, 0).Value;
-        }
-
         [Fact]
         public void User_list_edit_changes_attributes_flags_ACL_expiry_logon_hours_manager_and_phonetic_name()
         {
@@ -150,7 +142,7 @@ namespace ADW.Tests
             string pc = "CN=pe_pc1," + ou;
             Assert.Equal(new[] { "CN=pe_admin," + ou }, Dc.Values(pc, "managedBy"));
             Assert.Equal(4098, int.Parse(Dc.Values(pc, "userAccountControl")[0]));
-            Assert.True(HasAce(pc, Sid("CN=pe_admin," + ou), System.Security.AccessControl.AceQualifier.AccessAllowed, System.Guid.Empty));
+            Assert.True(HasAce(pc, Dc.Sid("CN=pe_admin," + ou), System.Security.AccessControl.AceQualifier.AccessAllowed, System.Guid.Empty));
         }
 
         [Fact]
