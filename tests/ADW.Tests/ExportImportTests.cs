@@ -16,10 +16,11 @@ namespace ADW.Tests
             try
             {
                 Dc.Add("OU=Sub," + ou, "organizationalUnit");
-                Dc.Add("CN=ex_u1," + ou, "user", "sAMAccountName", "ex_u1", "homeDirectory", "\\\\srv\\home\\ex_u1");
+                Dc.Add("CN=ex_u1," + ou, "user", "sAMAccountName", "ex_u1", "homeDirectory", "\\\\srv\\home\\ex_u1",
+                    "description", "営業部員", "displayName", "輸出 一郎");
                 Dc.Add("CN=ex_u2,OU=Sub," + ou, "user", "sAMAccountName", "ex_u2");
-                Dc.Add("CN=ex_pc1,OU=Sub," + ou, "computer", "sAMAccountName", "EX_PC1$");
-                Dc.Add("CN=ex_g1," + ou, "group", "sAMAccountName", "ex_g1",
+                Dc.Add("CN=ex_pc1,OU=Sub," + ou, "computer", "sAMAccountName", "EX_PC1$", "description", "受付PC");
+                Dc.Add("CN=ex_g1," + ou, "group", "sAMAccountName", "ex_g1", "description", "営業グループ",
                     "member", "CN=ex_u1," + ou);
                 Dc.Add("CN=ex_g2,OU=Sub," + ou, "group", "sAMAccountName", "ex_g2", "groupType", "-2147483644",
                     "member", "CN=ex_u2,OU=Sub," + ou);
@@ -42,6 +43,10 @@ namespace ADW.Tests
                 Assert.NotNull(Dc.Values("OU=Sub," + ou, "ou"));
                 Assert.Equal(new[] { "ex_u2" }, Dc.Values("CN=ex_u2,OU=Sub," + ou, "sAMAccountName"));
                 Assert.Equal(new[] { "\\\\srv\\home\\ex_u1" }, Dc.Values("CN=ex_u1," + ou, "homeDirectory"));
+                Assert.Equal(new[] { "営業部員" }, Dc.Values("CN=ex_u1," + ou, "description"));
+                Assert.Equal(new[] { "輸出 一郎" }, Dc.Values("CN=ex_u1," + ou, "displayName"));
+                Assert.Equal(new[] { "受付PC" }, Dc.Values("CN=ex_pc1,OU=Sub," + ou, "description"));
+                Assert.Equal(new[] { "営業グループ" }, Dc.Values("CN=ex_g1," + ou, "description"));
                 Assert.Equal(new[] { "EX_PC1$" }, Dc.Values("CN=ex_pc1,OU=Sub," + ou, "sAMAccountName"));
                 Assert.Equal(new[] { "-2147483644" }, Dc.Values("CN=ex_g2,OU=Sub," + ou, "groupType"));
                 Assert.Equal(new[] { "CN=ex_u1," + ou }, Dc.Values("CN=ex_g1," + ou, "member"));

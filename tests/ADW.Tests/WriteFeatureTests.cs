@@ -128,6 +128,13 @@ namespace ADW.Tests
             Assert.Equal(new[] { "CN=le_boss," + ou }, Dc.Values(u, "manager"));
             Assert.Equal(new[] { "やまだ" }, Dc.Values(u, "msDS-PhoneticDisplayName"));
             Assert.NotEqual("0", Dc.Values(u, "pwdLastSet")[0]);
+            // 対応付けは10列までなので、説明と表示名は別の CSV で2人に設定する
+            RunCsv(3, Csv("edit2.csv", "#AdsPath,description,displayName",
+                "\"LDAP://" + u + "\",営業担当,山田 太郎",
+                "\"LDAP://CN=le_boss," + ou + "\",部長,"));
+            Assert.Equal(new[] { "営業担当" }, Dc.Values(u, "description"));
+            Assert.Equal(new[] { "山田 太郎" }, Dc.Values(u, "displayName"));
+            Assert.Equal(new[] { "部長" }, Dc.Values("CN=le_boss," + ou, "description"));
         }
 
         [Fact]
