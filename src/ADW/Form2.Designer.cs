@@ -164,7 +164,6 @@ namespace ADW
             this.ouTreeView.ImageList = this.objImageList;
             this.ouTreeView.Name = "ouTreeView";
             this.ouTreeView.AfterSelect += new System.Windows.Forms.TreeViewEventHandler(this.ouTreeView_AfterSelect);
-            this.ouTreeView.BeforeExpand += new System.Windows.Forms.TreeViewCancelEventHandler(this.ouTreeView_BeforeExpand);
             // 
             // cnListView
             // 

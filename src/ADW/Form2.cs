@@ -342,7 +342,6 @@ namespace ADW
             obj.dumpListView = dumpListView;
             obj.dump_mode = addump.ListMode(dumpModeCombo.Text);
             obj.g_objTypeFlg = dumpTypeCheck.Checked;
-            obj.Mainkey_index = 0;
             obj.include_FilterIndex = (dumpUserCheck.Checked ? addump.include_flg_user : 0)
                 | (dumpGroupCheck.Checked ? addump.include_flg_group : 0)
                 | (dumpPcCheck.Checked ? addump.include_flg_pc : 0)
@@ -427,7 +426,6 @@ namespace ADW
             r.Text = text;
             r.AutoSize = true;
             r.Checked = check;
-            r.CheckedChanged += delegate { if (r.Checked) grpInfoReadOption(true); };
             parent.Controls.Add(r);
             return r;
         }
@@ -463,6 +461,8 @@ namespace ADW
             grpMainKeyCombo.SelectedIndexChanged += delegate { grpInfoReadOption(false); };
             grpElementKeyCombo.SelectedIndexChanged += delegate { grpInfoReadOption(false); };
             grpInfoRead_objTypeCheck.CheckedChanged += delegate { grpInfoReadOption(false); };
+            foreach (RadioButton r in new RadioButton[] { grpJoinRadio, grpMemberRadio, grpCsvRadio, grpTreeRadio, grpTabRadio })
+                r.CheckedChanged += delegate(object s, EventArgs e) { if (((RadioButton)s).Checked) grpInfoReadOption(true); };
             grpInfoReadOption(true);
         }
 
@@ -729,15 +729,8 @@ namespace ADW
             grpEditModeCombo = AddCombo(opt, 160, "グループへの所属", "グループからの脱退", "グループの上書き",
                 "グループメンバ追加", "グループメンバ削除", "グループメンバ上書き");
             FlowLayoutPanel style = AddFlow(opt, DockStyle.None);
-            grpEditCsvRadio = new RadioButton();
-            grpEditCsvRadio.Text = "CSV形式";
-            grpEditCsvRadio.AutoSize = true;
-            grpEditCsvRadio.Checked = true;
-            style.Controls.Add(grpEditCsvRadio);
-            grpEditTabRadio = new RadioButton();
-            grpEditTabRadio.Text = "タブ形式";
-            grpEditTabRadio.AutoSize = true;
-            style.Controls.Add(grpEditTabRadio);
+            grpEditCsvRadio = AddRadio(style, "CSV形式", true);
+            grpEditTabRadio = AddRadio(style, "タブ形式", false);
             grpEditOuCheck = AddCheck(opt, "OU単位", false);
             AddButton(opt, "実行", delegate { grpEditRun(); }, true);
             grpEditModeCombo.SelectedIndexChanged += delegate { grpEditDesc(); };
@@ -952,12 +945,6 @@ namespace ADW
         private void ouTreeView_AfterSelect(object sender, TreeViewEventArgs e)
         {
             dirTreeRun(e.Node);
-        }
-
-        // 読み込み後に自分で開くノードは読み直さない
-        private void ouTreeView_BeforeExpand(object sender, TreeViewCancelEventArgs e)
-        {
-            if (e.Node != adt.pre) dirTreeRun(e.Node);
         }
 
         private void filterComboBox_SelectedIndexChanged(object sender, EventArgs e)

@@ -12,7 +12,6 @@ namespace System.DirectoryServices
     [Flags]
     public enum AuthenticationTypes
     {
-        None = 0,
         Secure = 1
     }
 
@@ -286,8 +285,7 @@ namespace System.DirectoryServices
                     Properties[(string)args[0]].Value = args[1];
                     return null;
                 case "putex":
-                    if (Convert.ToInt32(args[0]) == 1) Properties[(string)args[1]].Clear();
-                    else Properties[(string)args[1]].Value = args[2];
+                    Properties[(string)args[1]].Clear();
                     return null;
             }
             throw new NotSupportedException(methodName);

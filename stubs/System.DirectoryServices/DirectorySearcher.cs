@@ -7,7 +7,6 @@ namespace System.DirectoryServices
 {
     public enum SearchScope
     {
-        Base = 0,
         OneLevel = 1,
         Subtree = 2
     }
