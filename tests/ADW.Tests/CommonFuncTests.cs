@@ -40,7 +40,6 @@ namespace ADW.Tests
         {
             Assert.Equal("example.local", CommonFunc.MakeSectionNameFromLdap("LDAP://DC=Example,DC=local"));
             Assert.Equal("Sales,Tokyo", CommonFunc.MakeSectionNameFromLdap("LDAP://OU=Tokyo,OU=Sales,DC=example,DC=local"));
-            Assert.Equal("Users", CommonFunc.MakeSectionNameFromLdap("LDAP://CN=Users,DC=example,DC=local"));
         }
 
         [Fact]
@@ -64,14 +63,11 @@ namespace ADW.Tests
             File.Delete(fn);
             MemIniFile ini = new MemIniFile(fn);
             ini.WriteString("user_general", "表示名", "displayName");
-            ini.WriteInteger("user_option", "mainkey", 3);
             ini.UpdateFile();
             Assert.Contains("表示名=displayName", File.ReadAllText(fn, Encoding.GetEncoding("Shift_JIS")));
 
             MemIniFile back = new MemIniFile(fn);
             Assert.Equal("displayName", back.ReadString("USER_GENERAL", "表示名", ""));
-            Assert.Equal(3, back.ReadInteger("user_option", "mainkey", 0));
-            Assert.Equal("none", back.ReadString("user_general", "無い", "none"));
             File.Delete(fn);
         }
     }

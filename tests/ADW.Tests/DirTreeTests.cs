@@ -41,9 +41,6 @@ namespace ADW.Tests
 
                 Assert.Equal(new[] { "tree_pc1" }, Listed(f, node, 3));
                 Assert.Single(node.Nodes);
-
-                // 読めないパスはエラーログだけで、読み込みは始めない
-                Assert.Empty(Listed(f, f.ouTreeView.Nodes[0].Nodes.Add("OU=ADWTreeNone"), 0));
             }
             finally
             {

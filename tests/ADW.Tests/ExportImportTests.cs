@@ -60,7 +60,6 @@ namespace ADW.Tests
                 Dc.DeleteTree(ou);
             }
         }
-    
 
         [Fact]
         public void OU_import_reports_a_skipped_level_as_an_error()

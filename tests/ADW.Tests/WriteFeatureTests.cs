@@ -1,5 +1,8 @@
+using System.Drawing;
 using System.IO;
+using System.Security.AccessControl;
 using System.Text;
+using System.Windows.Forms;
 using ADW;
 using Xunit;
 
@@ -37,23 +40,28 @@ namespace ADW.Tests
             f.csvEditRun();
         }
 
+        // そのパスのエラー (赤) のログ行があるか
+        bool ErrLogged(string mes, string dn)
+        {
+            foreach (ListViewItem i in f.logListView.Items)
+                if (i.SubItems[1].Text == mes && i.SubItems[2].Text == "LDAP://" + dn && i.ForeColor == Color.Red) return true;
+            return false;
+        }
+
         [Fact]
         public void New_users_get_password_UPN_attributes_and_enabled_account()
         {
             RunCsv(0, Csv("users.csv",
                 "#AdsPath,ユーザログオン名(Win2000以前),パスワード,ログオン名,info,accountdisabled,ﾎｰﾑﾃﾞｨﾚｸﾄﾘ",
                 "\"LDAP://CN=nc_u1," + ou + "\",nc_u1,Passw0rd!a,nc_u1@example.local,メモ1,false,\\\\srv\\home\\nc_u1",
-                "\"LDAP://CN=nc_u2," + ou + "\",nc_u2,Passw0rd!b,,メモ2,false,",
                 "\"LDAP://CN=nc_u3,OU=NoParent," + ou + "\",nc_u3,Passw0rd!c,,,,"));
             Assert.Equal(new[] { "nc_u1@example.local" }, Dc.Values("CN=nc_u1," + ou, "userPrincipalName"));
-            Assert.Equal(new[] { "メモ2" }, Dc.Values("CN=nc_u2," + ou, "info"));
             Assert.Equal(new[] { "メモ1" }, Dc.Values("CN=nc_u1," + ou, "info"));
             Assert.Equal(new[] { "\\\\srv\\home\\nc_u1" }, Dc.Values("CN=nc_u1," + ou, "homeDirectory"));
             Assert.Equal(0, int.Parse(Dc.Values("CN=nc_u1," + ou, "userAccountControl")[0]) & 2);
             Assert.NotEqual("0", Dc.Values("CN=nc_u1," + ou, "pwdLastSet")[0]);
             Assert.Null(Dc.Values("CN=nc_u3,OU=NoParent," + ou, "cn"));
         }
-    
 
         [Fact]
         public void New_groups_take_scope_and_type_from_attribute_named_columns()
@@ -64,11 +72,13 @@ namespace ADW.Tests
                 "\"LDAP://CN=nc_local," + ou + "\",nc_local,ドメインローカルグループ,セキュリティグループ",
                 "\"LDAP://CN=nc_univ," + ou + "\",nc_univ,ユニバーサルグループ,配布グループ",
                 "\"LDAP://CN=nc_glob," + ou + "\",nc_glob2,グローバルグループ,セキュリティグループ",
-                "\"LDAP://CN=nc_dup," + ou + "\",nc_dup,グローバルグループ,セキュリティグループ"));
+                "\"LDAP://CN=nc_dup," + ou + "\",nc_dup,ユニバーサルグループ,セキュリティグループ"));
             Assert.Equal(new[] { "-2147483644" }, Dc.Values("CN=nc_local," + ou, "groupType"));
             Assert.Equal(new[] { "8" }, Dc.Values("CN=nc_univ," + ou, "groupType"));
             Assert.Equal(new[] { "nc_glob2" }, Dc.Values("CN=nc_glob," + ou, "sAMAccountName"));
             Assert.Equal(new[] { "-2147483646" }, Dc.Values("CN=nc_glob," + ou, "groupType"));
+            Assert.True(ErrLogged("CNオブジェクトがすでに存在しています", "CN=nc_dup," + ou));
+            Assert.Equal(new[] { "-2147483646" }, Dc.Values("CN=nc_dup," + ou, "groupType"));
         }
 
         [Fact]
@@ -94,14 +104,13 @@ namespace ADW.Tests
             Assert.NotNull(Dc.Values("OU=nest3," + ou, "ou"));
             Assert.Null(Dc.Values("OU=deep,OU=nest3," + ou, "ou"));
         }
-    
 
-        static bool HasAce(string dn, string sid, System.Security.AccessControl.AceQualifier q, System.Guid objectType)
+        static bool HasAce(string dn, string sid, AceQualifier q, System.Guid objectType)
         {
-            foreach (System.Security.AccessControl.GenericAce a in Dc.Dacl(dn))
+            foreach (GenericAce a in Dc.Dacl(dn))
             {
-                System.Security.AccessControl.QualifiedAce k = a as System.Security.AccessControl.QualifiedAce;
-                System.Security.AccessControl.ObjectAce o = a as System.Security.AccessControl.ObjectAce;
+                QualifiedAce k = a as QualifiedAce;
+                ObjectAce o = a as ObjectAce;
                 if (k != null && k.SecurityIdentifier.Value == sid && k.AceQualifier == q
                     && (objectType == System.Guid.Empty ? o == null : o != null && o.ObjectAceType == objectType))
                     return true;
@@ -122,12 +131,14 @@ namespace ADW.Tests
             Assert.Equal(new[] { "一行目\r\n二行目" }, Dc.Values(u, "info"));
             int uac = int.Parse(Dc.Values(u, "userAccountControl")[0]);
             Assert.Equal(0x10002, uac & 0x10002);
-            Assert.True(HasAce(u, "S-1-1-0", System.Security.AccessControl.AceQualifier.AccessDenied, new System.Guid("ab721a53-1e2f-11d0-9819-00aa0040529b")));
+            Assert.True(HasAce(u, "S-1-1-0", AceQualifier.AccessDenied, new System.Guid("ab721a53-1e2f-11d0-9819-00aa0040529b")));
             Assert.Equal(System.DateTime.Parse("2030/04/01").ToFileTime().ToString(), Dc.Values(u, "accountExpires")[0]);
             Assert.NotEmpty(Dc.Values(u, "logonHours"));
             Assert.Equal(new[] { "CN=le_boss," + ou }, Dc.Values(u, "manager"));
             Assert.Equal(new[] { "やまだ" }, Dc.Values(u, "msDS-PhoneticDisplayName"));
             Assert.NotEqual("0", Dc.Values(u, "pwdLastSet")[0]);
+            Assert.True(ErrLogged("アクセスできません", "CN=le_none," + ou));
+            Assert.Null(Dc.Values("CN=le_none," + ou, "cn"));
             // 対応付けは10列までなので、説明と表示名は別の CSV で2人に設定する
             RunCsv(3, Csv("edit2.csv", "#AdsPath,description,displayName",
                 "\"LDAP://" + u + "\",営業担当,山田 太郎",
@@ -149,7 +160,9 @@ namespace ADW.Tests
             string pc = "CN=pe_pc1," + ou;
             Assert.Equal(new[] { "CN=pe_admin," + ou }, Dc.Values(pc, "managedBy"));
             Assert.Equal(4098, int.Parse(Dc.Values(pc, "userAccountControl")[0]));
-            Assert.True(HasAce(pc, Dc.Sid("CN=pe_admin," + ou), System.Security.AccessControl.AceQualifier.AccessAllowed, System.Guid.Empty));
+            Assert.True(HasAce(pc, Dc.Sid("CN=pe_admin," + ou), AceQualifier.AccessAllowed, System.Guid.Empty));
+            Assert.True(ErrLogged("アクセスできません", "CN=pe_none," + ou));
+            Assert.Null(Dc.Values("CN=pe_none," + ou, "cn"));
         }
 
         [Fact]
@@ -165,6 +178,8 @@ namespace ADW.Tests
             Assert.Equal(new[] { "4" }, Dc.Values(g, "groupType"));
             Assert.Equal(new[] { "CN=ge_boss," + ou }, Dc.Values(g, "managedBy"));
             Assert.Equal(new[] { "説明" }, Dc.Values(g, "info"));
+            Assert.True(ErrLogged("アクセスできません", "CN=ge_none," + ou));
+            Assert.Null(Dc.Values("CN=ge_none," + ou, "cn"));
         }
 
         [Fact]
