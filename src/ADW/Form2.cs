@@ -469,7 +469,6 @@ namespace ADW
         // モードと形式が変わったら既定のキーを選び、見本を作り直す
         private void grpInfoReadOption(bool defaults)
         {
-            if (grpSampleText == null || grpTabRadio == null) return;
             if (defaults)
                 grpInfoRead.grpInfoReadDefaultResult(grpJoinRadio.Checked, grpMemberRadio.Checked, grpCsvRadio.Checked,
                     grpTreeRadio.Checked, grpTabRadio.Checked, ref grpMainKeyCombo, ref grpElementKeyCombo);
