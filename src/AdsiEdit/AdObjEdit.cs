@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace AdsiEdit
 {
@@ -66,6 +67,10 @@ namespace AdsiEdit
 
                     return false;
                 }
+                finally
+                {
+                    de_DC.Dispose();
+                }
 
                 // Later objects in this domain skip the domain probe and go straight to binding
                 // the object itself.
@@ -101,7 +106,7 @@ namespace AdsiEdit
                 // so the exception reaches the caller instead of being logged.
                 sam = UserObj.Properties["samaccountname"].Value.ToString();
 
-                return value.Replace(usernameWord, sam);
+                return Regex.Replace(value, Regex.Escape(usernameWord), m => sam, RegexOptions.IgnoreCase);
             }
             else
             {

@@ -89,6 +89,7 @@ namespace AdsiEdit
 							// Both objects are expected to have a sAMAccountName value.
 							string alphbet = parentde.Properties["sAMAccountName"].Value.ToString();
 							string alphbet_2 = AdObj.Properties["sAMAccountName"].Value.ToString();
+							parentde.Dispose();
 							if (alphbet != alphbet_2)//上記の処理でnewPathのオブジェクトが存在エラーで戻らなかった場合、自分自身のパスを変更している可能性があるので、その場合を除外する
 								under = true;//指定した上位グループの下にすでにすでに同じ名前が命名に使用されている
 						}

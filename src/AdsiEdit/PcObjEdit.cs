@@ -101,6 +101,7 @@ namespace AdsiEdit
                     {
                         string ph_accountname = de_tgt.Properties["sAMAccountName"].Value.ToString();
                         string this_accountname = AdObj.Properties["sAMAccountName"].Value.ToString();
+                        de_tgt.Dispose();
                         if (ph_accountname != this_accountname)
                             samaccountname_conflict = true;
                     }
@@ -118,7 +119,7 @@ namespace AdsiEdit
             catch
             {
                 res = false;
-                errLogAdd(param, "設定できませんでした [" + value + "]", AdObj.Path, "");
+                errLogAdd(param, "設定できませんでした" + (param == "password" ? "" : " [" + value + "]"), AdObj.Path, "");
             }
             return res;
         }

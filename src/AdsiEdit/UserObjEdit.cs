@@ -113,8 +113,8 @@ namespace AdsiEdit
                                 errLogAdd("ﾎｰﾑﾄﾞﾗｲﾌﾞ", "設定ができませんでした [" + homedrive + "]", AdObj.Path, "");
                             }
 
-                            //dircreate
-                            if (param_ini.ReadBool(param + "_option", "dircreate", false))
+                            //dircreate (ホームドライブが設定できなかったときは作らない)
+                            if (flg && param_ini.ReadBool(param + "_option", "dircreate", false))
                             {
                                 // CreateDirectory does not fail on an existing folder. Exists then
                                 // confirms the result.
@@ -198,6 +198,7 @@ namespace AdsiEdit
                         string strOldAcount;
                         strNewAcount = objTmp.Properties["sAMAccountName"].Value.ToString();
                         strOldAcount = AdObj.Properties["sAMAccountName"].Value.ToString();
+                        objTmp.Dispose();
 
                         if (strNewAcount != strOldAcount)
                         {
@@ -222,7 +223,7 @@ namespace AdsiEdit
             catch
             {
                  flg = false;
-                 errLogAdd(param, "設定できませんでした [" + value + "]", AdObj.Path, "");
+                 errLogAdd(param, "設定できませんでした" + (param == "password" ? "" : " [" + value + "]"), AdObj.Path, "");
             }
             return flg;
         }
@@ -274,10 +275,10 @@ namespace AdsiEdit
                 if (param == "ads_uf_dont_expire_passwd")
                 {
                     //■■　パスワードは無期限設定なので、次回ログオンパスワード変更がクリアされる  ■■
-                    if (UserObjEditProc.User_PasswordChange_NextLogonBool(AdObj))
+                    if (setb && UserObjEditProc.User_PasswordChange_NextLogonBool(AdObj))
                     {
                         // "Password never expires" and "must change at next logon" exclude each
-                        // other, so the loss of the latter is logged first.
+                        // other, so setting the former logs the loss of the latter first.
                         LogAdd("ads_uf_dont_expire_passwd", "「パスワードは無期限」に設定されました。「次回ログオン時にパスワード変更が必要」はクリアされます", AdObj.Path, "");
                     }
 

@@ -32,7 +32,7 @@ namespace AdsiEdit
                 System.Security.AccessControl.AccessControlType.Deny,
                 u_guid);
             // Matching Allow entries are removed before the Deny entries are added, so the object
-            // never keeps both for the same trustee.
+            // never keeps both for the same trustee. Clearing the setting puts the Allow entries back.
             if (flg == true)
             {
                 u_sec.RemoveAccessRuleSpecific(u_acl_set);
@@ -43,7 +43,9 @@ namespace AdsiEdit
             else
             {
                 u_sec.RemoveAccessRuleSpecific(u_acl_setDeny);
+                u_sec.AddAccessRule(u_acl_set);
                 u_sec.RemoveAccessRuleSpecific(u_acl_setSelfDeny);
+                u_sec.AddAccessRule(u_acl_setSelf);
             }
         }
 

@@ -15,7 +15,7 @@ namespace System.DirectoryServices
         Secure = 1
     }
 
-    public class DirectoryEntry
+    public class DirectoryEntry : IDisposable
     {
         const string UserChangePassword = "{ab721a53-1e2f-11d0-9819-00aa0040529b}";
 
@@ -27,6 +27,7 @@ namespace System.DirectoryServices
         readonly Dictionary<string, PropertyValueCollection> props = new Dictionary<string, PropertyValueCollection>(StringComparer.OrdinalIgnoreCase);
         readonly List<PropertyValueCollection> pending = new List<PropertyValueCollection>();
         ActiveDirectorySecurity security;
+        bool disposed;
 
         public DirectoryEntry()
         {
@@ -72,7 +73,18 @@ namespace System.DirectoryServices
 
         internal LdapServer Server
         {
-            get { return LdapServer.Get(server, user, pass); }
+            get
+            {
+                if (disposed) throw new ObjectDisposedException(GetType().Name);
+                return LdapServer.Get(server, user, pass);
+            }
+        }
+
+        // 接続は LdapServer が共有するので、手放すのは値のキャッシュだけ。以後の読み書きは ObjectDisposedException
+        public void Dispose()
+        {
+            Reset();
+            disposed = true;
         }
 
         public string Path

@@ -11,7 +11,7 @@ namespace System.DirectoryServices
         Subtree = 2
     }
 
-    public class DirectorySearcher
+    public class DirectorySearcher : IDisposable
     {
         readonly DirectoryEntry root;
 
@@ -31,9 +31,14 @@ namespace System.DirectoryServices
         {
             return new SearchResultCollection(new ArrayList((ICollection)root.Search(Filter, SearchScope)));
         }
+
+        // 検索は FindAll の中で終わっていて、持っているものは無い
+        public void Dispose()
+        {
+        }
     }
 
-    public class SearchResultCollection : IEnumerable
+    public class SearchResultCollection : IEnumerable, IDisposable
     {
         readonly ArrayList results;
 
@@ -50,6 +55,11 @@ namespace System.DirectoryServices
         public IEnumerator GetEnumerator()
         {
             return results.GetEnumerator();
+        }
+
+        public void Dispose()
+        {
+            results.Clear();
         }
     }
 

@@ -131,7 +131,8 @@ namespace ADW.Tests
             Assert.Equal(new[] { "一行目\r\n二行目" }, Dc.Values(u, "info"));
             int uac = int.Parse(Dc.Values(u, "userAccountControl")[0]);
             Assert.Equal(0x10002, uac & 0x10002);
-            Assert.True(HasAce(u, "S-1-1-0", AceQualifier.AccessDenied, new System.Guid("ab721a53-1e2f-11d0-9819-00aa0040529b")));
+            System.Guid change = new System.Guid("ab721a53-1e2f-11d0-9819-00aa0040529b");
+            Assert.True(HasAce(u, "S-1-1-0", AceQualifier.AccessDenied, change));
             Assert.Equal(System.DateTime.Parse("2030/04/01").ToFileTime().ToString(), Dc.Values(u, "accountExpires")[0]);
             Assert.NotEmpty(Dc.Values(u, "logonHours"));
             Assert.Equal(new[] { "CN=le_boss," + ou }, Dc.Values(u, "manager"));
@@ -139,13 +140,18 @@ namespace ADW.Tests
             Assert.NotEqual("0", Dc.Values(u, "pwdLastSet")[0]);
             Assert.True(ErrLogged("アクセスできません", "CN=le_none," + ou));
             Assert.Null(Dc.Values("CN=le_none," + ou, "cn"));
-            // 対応付けは10列までなので、説明と表示名は別の CSV で2人に設定する
-            RunCsv(3, Csv("edit2.csv", "#AdsPath,description,displayName",
-                "\"LDAP://" + u + "\",営業担当,山田 太郎",
-                "\"LDAP://CN=le_boss," + ou + "\",部長,"));
+            // 対応付けは10列までなので、残りは別の CSV で2人に設定する
+            RunCsv(3, Csv("edit2.csv", "#AdsPath,description,displayName,パスワードを変更できない,パスワード",
+                "\"LDAP://" + u + "\",営業担当,山田 太郎,false,Passw0rd!f",
+                "\"LDAP://CN=le_boss," + ou + "\",部長 {UserName},,,weakpw"));
             Assert.Equal(new[] { "営業担当" }, Dc.Values(u, "description"));
             Assert.Equal(new[] { "山田 太郎" }, Dc.Values(u, "displayName"));
-            Assert.Equal(new[] { "部長" }, Dc.Values("CN=le_boss," + ou, "description"));
+            Assert.Equal(new[] { "部長 le_boss" }, Dc.Values("CN=le_boss," + ou, "description"));
+            Assert.True(HasAce(u, "S-1-1-0", AceQualifier.AccessAllowed, change));
+            Assert.False(HasAce(u, "S-1-1-0", AceQualifier.AccessDenied, change));
+            // 要件を満たさないパスワードはエラーになり、ログには出ない
+            Assert.True(ErrLogged("設定できませんでした", "CN=le_boss," + ou));
+            foreach (ListViewItem i in f.logListView.Items) Assert.DoesNotContain("weakpw", i.SubItems[1].Text);
         }
 
         [Fact]
