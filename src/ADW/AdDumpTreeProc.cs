@@ -54,9 +54,11 @@ namespace ADW
             DirectoryEntry t_mychild;
             if (Tree_GetDirectoryObject(DomainPath, out t_mychild))
             {
-                // SchemaClassName may itself need a bind; the constructor above does not contact
-                // the server.
-                return t_mychild.SchemaClassName;
+                // The entry is already bound, so SchemaClassName can be read.
+                using (t_mychild)
+                {
+                    return t_mychild.SchemaClassName;
+                }
             }
             else
             {
@@ -70,6 +72,8 @@ namespace ADW
             try
             {
                 de = new DirectoryEntry(DomainPath, CommonFunc.debug_user, CommonFunc.debug_pass, AuthenticationTypes.Secure);
+                // The constructor does not contact the server; reading NativeObject binds.
+                object nativeObj = de.NativeObject;
                 return true;
             }
             catch

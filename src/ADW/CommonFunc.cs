@@ -78,9 +78,8 @@ namespace ADW
         }
 
         /// <summary>
-        /// Drops at most one leading and one trailing double quote. A lone "\"" loses its only
-        /// character at the first check, and the second Substring then reads an empty string and
-        /// throws.
+        /// Drops at most one leading and one trailing double quote. A lone "\"" becomes an empty
+        /// string.
         /// </summary>
         public static string RemovalQuota(string s)
         {
@@ -88,7 +87,7 @@ namespace ADW
             {
                 if (s.Substring(0, 1) == "\"")
                     s = s.Remove(0, 1);
-                if (s.Substring(s.Length - 1, 1) == "\"")
+                if (s != "" && s.Substring(s.Length - 1, 1) == "\"")
                     s = s.Remove(s.Length - 1, 1);
             }
             return s;

@@ -15,8 +15,10 @@ namespace ADW
         {
             try
             {
-                DirectoryEntry RootDSE = GetDirectoryEntry("RootDSE");
-                return RootDSE.Properties["defaultNamingContext"].Value.ToString();
+                using (DirectoryEntry RootDSE = GetDirectoryEntry("RootDSE"))
+                {
+                    return RootDSE.Properties["defaultNamingContext"].Value.ToString();
+                }
             }
             catch
             {
@@ -37,9 +39,12 @@ namespace ADW
                 return false;
             }
             DirectoryEntry de = new DirectoryEntry(RootDSE,null,null,AuthenticationTypes.Secure);
+            de.Dispose();
             try
             {
                 de = GetDirectoryEntry(RootDSE);
+                // The constructor does not contact the server; reading NativeObject binds.
+                object nativeObj = de.NativeObject;
             }
             catch
             {
@@ -60,7 +65,9 @@ namespace ADW
                         select_list.Add("LDAP://" + child_de.Properties["distinguishedName"].Value.ToString());
                     }
                 }
+                child_de.Dispose();
             }
+            de.Dispose();
 
             return true;
         }

@@ -67,7 +67,7 @@ namespace ADW
             statusLabel.Text = mes;
         }
 
-        private void stopButton_Click(object sender, EventArgs e)
+        internal void stopButton_Click(object sender, EventArgs e)
         {
             abortFlag = true;
             adt.Terminate = true;

@@ -185,6 +185,9 @@ namespace ADW
           DN = r.Path;
         }
       }
+      src.Dispose();
+      searcher.Dispose();
+      root.Dispose();
       return DN;
     }
 

@@ -25,7 +25,7 @@ namespace ADW
         private TStringList membuffSt;
         public bool Terminate;
         public bool ThreadRunning;
-        private System.Threading.Thread adThreadProc;
+        private System.Threading.Thread adThreadProc, adThreadPrev;
 
         public TreeView ouList { get; set; }
         public ListView cnList { get; set; }
@@ -49,6 +49,7 @@ namespace ADW
                 if (this.IsHandleCreated)
                 {
                     this.DomainPath = DPath;
+                    adThreadPrev = adThreadProc;
                     adThreadProc = new System.Threading.Thread(new System.Threading.ThreadStart(adThreadStart));
                     adThreadProc.Start();
                 }
@@ -61,14 +62,26 @@ namespace ADW
 
         private void adThreadStart()
         {
+            // 前の読み込みが動いていて中断が指示されていれば、それを止めてから始める
             if (Terminate && ThreadRunning)
             {
-                adThreadProc.Abort();
-                adThreadProc.Join();
+                adThreadPrev.Abort();
+                adThreadPrev.Join();
+                membuffSt.Clear();
             }
             ThreadRunning = true;
             Terminate = false;
-            getObjectsInOu();
+            try
+            {
+                getObjectsInOu();
+            }
+            catch (Exception ex) when (!(ex is System.Threading.ThreadAbortException))
+            {
+                // 読み込めなかったときは中断扱いにして、理由をステータスバーに出す
+                Terminate = true;
+                membuffSt.Clear();
+                showStateMes(ex.Message);
+            }
             ThreadRunning = false;
         }
 
@@ -114,6 +127,7 @@ namespace ADW
                 objName = child.Name.Substring(3);
                 // objName is child.Name without its three-character "OU=" or "CN=" prefix.
                 ObjClass = child.SchemaClassName.ToLower();
+                child.Dispose();
 
                 //obj種別にてアイコン番号を設定
                 //ouList表示および、result画面表示処理を行う。
@@ -188,6 +202,7 @@ namespace ADW
                     showStateCommit(cnMakeCnt);
                 }
             }
+            obDir.Dispose();
 
             //中断扱いの場合ここで終わり
             if (!Terminate)

@@ -196,6 +196,7 @@ namespace ADW
                     }
                     break;
             }
+            AdObj.Dispose();
         }
 
         /// <summary>

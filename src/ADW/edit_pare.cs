@@ -43,7 +43,8 @@ namespace ADW
             bool homeDrive_flag = false;
             bool homeDirectory_flag = false;
 
-            for (int i = 1; i < lvitm.SubItems.Count; i++)
+            // Fields beyond the header have no attribute name and are not written.
+            for (int i = 1; i < lvitm.SubItems.Count && i < param.Length; i++)
 			{
                 // Columns mapped to "-" are not written to the parameter ini.
                 if (param[i] == "-")

@@ -179,6 +179,7 @@ namespace ADW
             }
 
             addumpTreeProc.Tree_MakeTree(path, false, Mainkey_index, dumpListView);
+            AdObj.Dispose();
         }
 
         private void saveOU(string fn)

@@ -280,6 +280,8 @@ namespace ADW
                     string dn = R.Path;
                     grp_obj_list.Add(R.Properties["samaccountname"][0].ToString());
                 }
+                RES.Dispose();
+                oSearcher.Dispose();
             }
 
             if (usr_obj_list != null)

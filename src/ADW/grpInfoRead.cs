@@ -1001,7 +1001,7 @@ namespace ADW
         /// </summary>
         public static void SaveToFile(string fn, ListView ListResult)
         {
-            int mode = ListMode(ListResult.Columns[0].Text);
+            int mode = ListResult.Columns.Count == 0 ? 0 : ListMode(ListResult.Columns[0].Text);
 
             switch (mode)
             {

@@ -319,9 +319,9 @@ namespace ADW
                 }
             }
             // Flushes the final record. If the list held no header line, dn is still empty here
-            // and still goes to GRPEdit_exec.
+            // and still goes to GRPEdit_exec. After an abort the pending record is not applied.
             CommonFunc.debug_DomainPath(ref dn);
-            rt = GRPEdit_exec(dn, grp_edit_list, ref msg);
+            rt = AbortCheck() ? -1 : GRPEdit_exec(dn, grp_edit_list, ref msg);
             switch (rt)
             {
                 case 0:
@@ -824,13 +824,21 @@ namespace ADW
 
             byte in_rt,rt;
 
-            // Unlike usr_write_grp, this call is outside any try, so a failure to list members
-            // propagates to the caller.
-            object glist = group.Invoke("Members", null);
-            foreach (object g in ((System.Collections.IEnumerable)glist))
+            // A member list that cannot be read fails this record, and the run goes on.
+            // Members without an account name (contacts) cannot be named, so they stay.
+            try
             {
-                DirectoryEntry groupDE = new DirectoryEntry(g);
-                memberOf.Add(groupDE.Properties["samAccountName"].Value);
+                object glist = group.Invoke("Members", null);
+                foreach (object g in ((System.Collections.IEnumerable)glist))
+                {
+                    DirectoryEntry groupDE = new DirectoryEntry(g);
+                    memberOf.Add(groupDE.Properties["samAccountName"].Value ?? "");
+                }
+            }
+            catch
+            {
+                errLogAdd(msg_title, "メンバが取得できません", grpdn, "");
+                return 1;
             }
 
             in_rt = grpmembership_remove_usr(grpdn, memberOf, ref msg);

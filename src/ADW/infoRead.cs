@@ -108,6 +108,9 @@ namespace ADW
                                 // The checkbox caption is mapped back to its attribute name, which
                                 // is the key stored in the general section.
                                 param = CommonFunc.ParamTableRev(Arrind, ((CheckBox)grpbox.Controls[i]).Text, paramTable);
+                                // A caption the table cannot map was saved under its caption text.
+                                if (param == "")
+                                    param = ((CheckBox)grpbox.Controls[i]).Text;
                                 // Boxes are only ever ticked here, never cleared, so call
                                 // infoRead_AllGroupBox_Check with false first if stale ticks must
                                 // go.

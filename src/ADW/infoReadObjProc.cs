@@ -306,7 +306,7 @@ namespace ADW
                 long value = 0;
 
                 // 64 bit need to be converted into computer real number
-                value = (((long)lastlogon.HighPart) << 32) + lastlogon.LowPart;
+                value = (((long)lastlogon.HighPart) << 32) + (uint)lastlogon.LowPart;
 
                 LastLogon = DateTime.FromFileTime( value );
 
@@ -339,7 +339,7 @@ namespace ADW
                 long value = 0;
 
                 // 64 bit need to be converted into computer real number
-                value = ((( long )lastlogon.HighPart) << 32) + lastlogon.LowPart;
+                value = ((( long )lastlogon.HighPart) << 32) + (uint)lastlogon.LowPart;
 
                 LastLogon = DateTime.FromFileTime( value );
 
@@ -373,7 +373,7 @@ namespace ADW
                 long value = 0;
 
                 // 64 bit need to be converted into computer real number
-                value = (((long)lastlogon.HighPart) << 32) + lastlogon.LowPart;
+                value = (((long)lastlogon.HighPart) << 32) + (uint)lastlogon.LowPart;
 
                 LastLogon = DateTime.FromFileTime( value );
 

@@ -424,6 +424,8 @@ namespace System.DirectoryServices
                 string[] oc = e.getAttribute("objectClass").StringValueArray;
                 DirectoryEntry m = new DirectoryEntry(this, d, null);
                 string sam = LdapServer.Attr(e, "sAMAccountName");
+                // SID の無いメンバ (連絡先) は WinNT のグループには現れない
+                if (sam == null && e.getAttribute("objectSid") == null) continue;
                 m.winNTClass = oc[oc.Length - 1] == "group" || sam == null ? "Group" : "User";
                 if (sam != null) m.path = "WinNT://" + Server.NetBiosName + "/" + sam;
                 else

@@ -47,5 +47,27 @@ namespace ADW.Tests
                 Dc.DeleteTree(ou);
             }
         }
+
+        [Fact]
+        public void A_load_that_cannot_list_its_path_ends_as_aborted_with_the_reason_in_the_status_bar()
+        {
+            TestEnv.Start();
+            TreeView tree = new TreeView();
+            StatusStrip bar = new StatusStrip();
+            bar.Items.Add("");
+            bar.Items.Add("");
+            adThread t = new adThread();
+            t.ouList = tree;
+            t.cnList = new ListView();
+            t.selectObjBar = bar;
+            t.vListViewItems = new System.Collections.ArrayList();
+            t.pre = tree.Nodes.Add("OU=ADWNoSuch");
+            t.adThreadCall("LDAP://OU=ADWNoSuch," + Dc.Domain);
+            System.Diagnostics.Stopwatch sw = System.Diagnostics.Stopwatch.StartNew();
+            while ((!t.Terminate || t.ThreadRunning) && sw.ElapsedMilliseconds < 10000) Application.DoEvents();
+            Assert.True(t.Terminate);
+            Assert.False(t.ThreadRunning);
+            Assert.NotEqual("", bar.Items[1].Text);
+        }
     }
 }

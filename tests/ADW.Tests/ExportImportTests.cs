@@ -33,6 +33,12 @@ namespace ADW.Tests
                 foreach (string dat in new[] { "ou.dat", "user.dat", "group.dat", "computer.dat", "groupmember.dat" })
                     Assert.True(File.Exists(Path.Combine(folder, dat)), dat);
 
+                // 見出しより列の多い行も取り込める
+                Encoding sjis = Encoding.GetEncoding("Shift_JIS");
+                string[] users = File.ReadAllLines(Path.Combine(folder, "user.dat"), sjis);
+                users[users.Length - 1] += ",余分";
+                File.WriteAllLines(Path.Combine(folder, "user.dat"), users, sjis);
+
                 Dc.DeleteTree(ou);
                 f.importOpen(Path.Combine(folder, "adw.exp"));
                 Assert.True(f.importOuCheck.Checked && f.importUserCheck.Checked && f.importGroupCheck.Checked
@@ -51,7 +57,7 @@ namespace ADW.Tests
                 Assert.Equal(new[] { "-2147483644" }, Dc.Values("CN=ex_g2,OU=Sub," + ou, "groupType"));
                 Assert.Equal(new[] { "CN=ex_u1," + ou }, Dc.Values("CN=ex_g1," + ou, "member"));
                 Assert.Equal(new[] { "CN=ex_u2,OU=Sub," + ou }, Dc.Values("CN=ex_g2,OU=Sub," + ou, "member"));
-                string pw = File.ReadAllText(Path.Combine(folder, "import_user_password1.csv"), Encoding.GetEncoding("Shift_JIS"));
+                string pw = File.ReadAllText(Path.Combine(folder, "import_user_password1.csv"), sjis);
                 Assert.StartsWith("#AdsPath,ユーザログオン名(Win2000以前),パスワード", pw);
                 Assert.Contains("\"LDAP://CN=ex_u1," + ou + "\",ex_u1,", pw);
             }

@@ -12,6 +12,8 @@ namespace ADW.Tests
     {
         readonly string dir, ou;
         readonly Form2 f;
+        // 下位32ビットの最上位ビットが立った時刻 (2024/01/18 6:20 JST)
+        const long Logon = 133500000000000000;
 
         public ReadFeatureTests()
         {
@@ -21,7 +23,8 @@ namespace ADW.Tests
             Dc.Add("OU=B," + ou, "organizationalUnit");
             Dc.Add("OU=Tokyo,OU=A," + ou, "organizationalUnit");
             Dc.Add("OU=Tokyo,OU=B," + ou, "organizationalUnit");
-            Dc.Add("CN=read_u1,OU=A," + ou, "user", "sAMAccountName", "read_u1", "description", "説明1");
+            Dc.Add("CN=read_u1,OU=A," + ou, "user", "sAMAccountName", "read_u1", "description", "説明1",
+                "lastLogon", Logon.ToString(), "lastLogonTimestamp", Logon.ToString());
             Dc.Add("CN=read_u2,OU=B," + ou, "user", "sAMAccountName", "read_u2");
             Dc.Add("CN=read_pc1,OU=A," + ou, "computer", "sAMAccountName", "read_pc1$");
             Dc.Add("CN=read_grp," + ou, "group", "sAMAccountName", "read_g1",
@@ -88,13 +91,15 @@ namespace ADW.Tests
             foreach (Control g in userPage.Controls)
                 if (g is GroupBox)
                     foreach (Control c in g.Controls)
-                        ((CheckBox)c).Checked = c.Text == "ユーザログオン名(Win2000以前)" || c.Text == "accountdisabled";
+                        ((CheckBox)c).Checked = c.Text == "ユーザログオン名(Win2000以前)" || c.Text == "accountdisabled"
+                            || c.Text == "lastlogin" || c.Text == "lastLogonTimestamp";
             ((ComboBox)userPage.Controls[0]).SelectedIndex = 2;
             f.infoReadRun();
             List<string> rows = Rows(f.infoReadListView);
             Assert.Equal("#ユーザ|", rows[0].Substring(0, 5));
             Assert.Contains(rows, r => r.StartsWith("#アカウント名|"));
-            Assert.Contains(rows, r => r.StartsWith("read_u1|") && r.Contains("read_u1|") && r.Contains("True|"));
+            string logon = System.DateTime.FromFileTime(Logon).ToString();
+            Assert.Contains(rows, r => r.StartsWith("read_u1|") && r.Contains("True|") && r.Contains("|" + logon + "|" + logon + "|"));
             IniFile param = new IniFile(dir + "param.ini");
             Assert.Equal("1", param.ReadString("user_general", "samaccountname", ""));
             Assert.Equal(2, param.ReadInteger("user_option", "mainkey", 0));

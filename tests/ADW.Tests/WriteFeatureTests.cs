@@ -220,6 +220,30 @@ namespace ADW.Tests
             f.grpEditTextBox.Text = "LDAP://" + ou;
             f.grpEditRun();
             Assert.Equal(2, Dc.Values(g2, "member").Length);
+
+            // 上書きでは、アカウント名の無いメンバ (連絡先) は残る
+            Dc.Add("CN=gm_c1," + ou, "contact");
+            Dc.Add("CN=gm_g3," + ou, "group", "sAMAccountName", "gm_g3", "member", "CN=gm_c1," + ou);
+            f.grpEditModeCombo.SelectedIndex = 5;
+            f.grpEditOuCheck.Checked = false;
+            f.grpEditCsvRadio.Checked = true;
+            f.grpEditTextBox.Text = "\"LDAP://CN=gm_g3," + ou + "\",gm_u2";
+            f.grpEditRun();
+            string[] g3 = Dc.Values("CN=gm_g3," + ou, "member");
+            System.Array.Sort(g3);
+            Assert.Equal(new[] { "CN=gm_c1," + ou, u2 }, g3);
+
+            // 最初のレコードの途中で中止すると、次のレコード (gm_g2 を空で上書き) は反映しない
+            f.grpEditTabRadio.Checked = true;
+            f.grpEditTextBox.Text = "\"LDAP://" + g1 + "\"\r\n\tgm_u1\r\n\"LDAP://" + g2 + "\"\r\n\tgm_u1";
+            Timer stop = new Timer();
+            stop.Interval = 1;
+            stop.Tick += delegate { stop.Stop(); f.stopButton_Click(null, null); };
+            stop.Start();
+            System.Threading.Thread.Sleep(20);
+            f.grpEditRun();
+            Assert.Equal(new[] { u1 }, Dc.Values(g1, "member"));
+            Assert.Equal(2, Dc.Values(g2, "member").Length);
         }
     }
 }
