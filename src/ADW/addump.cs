@@ -224,6 +224,7 @@ namespace ADW
                 //#除外対象と一致するかどうか調べる
                 if (SerchExclude(path, msg_title))
                 {
+                    Obj.Dispose();
                     continue;
                 }
 
@@ -281,6 +282,7 @@ namespace ADW
                         }
                         break;
                 }
+                Obj.Dispose();
             }
         }
 
@@ -568,6 +570,7 @@ namespace ADW
                     Tree_DumpContainer(AdObj, cnt);
                     break;
             }
+            AdObj.Dispose();
         }
 
         /// <summary>
@@ -599,6 +602,7 @@ namespace ADW
                 path = Obj.Path;
                 if (SerchExclude(path, msg_title))
                 {
+                    Obj.Dispose();
                     continue;
                 }
 
@@ -643,6 +647,7 @@ namespace ADW
                         }
                         break;
                 }
+                Obj.Dispose();
             }
         }
 
@@ -664,6 +669,7 @@ namespace ADW
                 path = Obj.Path;
                 if (SerchExclude(path, msg_title))
                 {
+                    Obj.Dispose();
                     continue;
                 }
                 string mainkey;
@@ -686,6 +692,7 @@ namespace ADW
                         Tree_DumpContainer(Obj, level);
                         break;
                 }
+                Obj.Dispose();
             }
         }
 

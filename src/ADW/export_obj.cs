@@ -291,6 +291,7 @@ namespace ADW
           }
 				  break;
 			}
+			DomainPathde.Dispose();
 		}
 
     /// <summary>

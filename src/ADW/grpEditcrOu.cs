@@ -308,6 +308,8 @@ namespace ADW
                     string dn = R.Path;
                     usr_obj_list.Add(dn);
                 }
+                RES.Dispose();
+                oSearcher.Dispose();
             }
 
             return true;

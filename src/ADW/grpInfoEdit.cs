@@ -73,8 +73,10 @@ namespace ADW {
 		    // After a failed set the entry is bound again so that pending changes from the failure
 		    // are not carried into the next property; the object is still reported as failed.
 		    if (!editGrp.paramSet(AdObj, s1, s2, AdsiEdit.AdwParamValue.group_TypeIndex)){//'要素別のセット処理を呼び出し、失敗したらオブジェクトを取り直す
+		    	AdObj.Dispose();
 		    	AdObj = new DirectoryEntry(DomainPath, CommonFunc.debug_user, CommonFunc.debug_pass, AuthenticationTypes.Secure);
 		    	ret = false;}}
+		AdObj.Dispose();
 		return ret;}
 } //'=====
 }

@@ -32,8 +32,8 @@ public static string Get_SIDtoObjName(string sid_str, int elementKeyIndex){
     // Binds to the object by its SID in the <SID=...> form instead of by its DN.
     string path = "LDAP://<SID=" + sid_str + ">";
     CommonFunc.debug_DomainPath(ref path);
-    DirectoryEntry AdObj = new DirectoryEntry(path, CommonFunc.debug_user, CommonFunc.debug_pass, AuthenticationTypes.Secure);
-    return Get_elementKeyObj(AdObj, elementKeyIndex);}
+    using (DirectoryEntry AdObj = new DirectoryEntry(path, CommonFunc.debug_user, CommonFunc.debug_pass, AuthenticationTypes.Secure))
+        return Get_elementKeyObj(AdObj, elementKeyIndex);}
 
 /// <summary>
 /// The first entry is held out of the sort and put back at index 0, so it stays first whatever its

@@ -167,6 +167,7 @@ namespace ADW
 			{
 				msgStr = "グループの範囲もしくはグループの種類の適用に失敗しました";
 				errLogAdd(param, msgStr, csv_user.Path, adsiErrStr);
+				csv_user.Dispose();
 
 				return(false);
 			}
@@ -191,6 +192,7 @@ namespace ADW
 			{
 				msgStr = "グループ作成に失敗しました。作成したCN名とアカウント名が重複したか、グループの種類・グループの範囲の設定が失敗しました";
 				errLogAdd(paramName, msgStr, csv_user.Path, adsiErrStr);
+				csv_user.Dispose();
 
 				return(false);
 			}
@@ -213,11 +215,13 @@ namespace ADW
 				if ((paramName.ToLower() != sKey_sAMAccountName) && (paramName.ToLower() != adObj_groupscope) && (paramName.ToLower() != adObj_grouptype) &&
 					(editGrp.paramSet(csv_user, paramName, param, AdwParamValue.group_TypeIndex) == false))
 				{
+                    csv_user.Dispose();
                     csv_user = new DirectoryEntry(DomainPath, CommonFunc.debug_user, CommonFunc.debug_pass, AuthenticationTypes.Secure);
 					ret = false;
 				}
 
 			}
+			csv_user.Dispose();
 
 			return(ret);
 		}//Create_Account

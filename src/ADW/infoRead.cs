@@ -471,13 +471,20 @@ namespace ADW
             foreach (DirectoryEntry de in ContainerObj.Children)
             {
                 if (AbortCheck())
+                {
+                    de.Dispose();
                     return;
+                }
 
                 objPath = de.Path;
 
                 // An excluded child is skipped together with its whole subtree, because recursion
                 // happens only below this check.
-                if (SerchExclude(objPath, msg_title)) continue;
+                if (SerchExclude(objPath, msg_title))
+                {
+                    de.Dispose();
+                    continue;
+                }
 
                 objClass = de.SchemaClassName.ToLower();
 
@@ -525,6 +532,7 @@ namespace ADW
                     default:
                         break;
                 }
+                de.Dispose();
             }
 
         }

@@ -133,10 +133,12 @@ namespace ADW
                     // After a failed set the entry is recreated, so later attributes are applied
                     // to a fresh object rather than one left with pending changes. The method
                     // still reports failure.
+                    de.Dispose();
                     de = new DirectoryEntry(DomainPath, CommonFunc.debug_user, CommonFunc.debug_pass, AuthenticationTypes.Secure);
                     att_suc = false;
                 }
             }
+            de.Dispose();
 
             return att_suc;
         }

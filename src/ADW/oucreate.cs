@@ -190,6 +190,8 @@ namespace ADW
 				string CNStr = "OU=" + CommonFunc.GetLeftCN( dn );
 				DirectoryEntry child = parent_de.Children.Add( CNStr ,"OrganizationalUnit");
 				child.CommitChanges();
+				child.Dispose();
+				parent_de.Dispose();
 			}catch{
 				msg = "作成に失敗しました";	return false;
 			}

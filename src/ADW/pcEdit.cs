@@ -119,10 +119,12 @@ namespace ADW
                 // a failed entry. The row is still reported as failed.
                 if (!editPc.paramSet(AdObj, key, val, AdsiEdit.AdwParamValue.pc_TypeIndex))
                 {
+                    AdObj.Dispose();
                     AdObj = new DirectoryEntry(DomainPath, CommonFunc.debug_user, CommonFunc.debug_pass, AuthenticationTypes.Secure);
                     ret = false;
                 }
             }
+            AdObj.Dispose();
             return ret;
         }
     }

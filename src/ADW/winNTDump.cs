@@ -52,9 +52,12 @@ namespace ADW
 			bool flg;
 			try
 			{
-				DirectoryEntry de = new DirectoryEntry( l_servername , l_username , l_pass , AuthenticationTypes.Secure);
-				foreach(DirectoryEntry ad in de.Children){
-					break;
+				using (DirectoryEntry de = new DirectoryEntry( l_servername , l_username , l_pass , AuthenticationTypes.Secure))
+				{
+					foreach(DirectoryEntry ad in de.Children){
+						ad.Dispose();
+						break;
+					}
 				}
 				flg = true;
 			}
@@ -134,12 +137,14 @@ namespace ADW
 					GetWinNTDump_group(ChildObj,resultListView);
 					cntUp();
 				}
+				ChildObj.Dispose();
                 if (AbortCheck())
                 {
                     abortFunc();
                     break;
                 }
 			}
+			winNTEntry.Dispose();
 			resultListView.EndUpdate();
 			// SaveToFile reads this column title back to pick the output format, so it must match
 			// DumpMd_s exactly.
