@@ -764,7 +764,7 @@ namespace ADW
                 {
                     line = dumpListResult.Items[i].SubItems[0].Text + ",\"" +
                         dumpListResult.Items[i].SubItems[1].Text + "\"," +
-                        dumpListResult.Items[i].SubItems[2].Text;
+                        CommonFunc_R.IncludeCommmaAddDblQrt(dumpListResult.Items[i].SubItems[2].Text);
                     output.WriteLine(line);
                 }
             }
@@ -774,10 +774,10 @@ namespace ADW
                 output.WriteLine("#ADsPath,アカウント名");
                 for (int i = 0; i < dumpListResult.Items.Count; i++)
                 {
-                    // The ADsPath is quoted because it contains commas. The account name is
-                    // written unquoted.
+                    // The ADsPath is quoted because it contains commas. The name is quoted only
+                    // when it contains a comma.
                     line = "\"" + dumpListResult.Items[i].SubItems[0].Text + "\"," +
-                        dumpListResult.Items[i].SubItems[1].Text;
+                        CommonFunc_R.IncludeCommmaAddDblQrt(dumpListResult.Items[i].SubItems[1].Text);
                     output.WriteLine(line);
                 }
             }
@@ -798,7 +798,7 @@ namespace ADW
                 {
                     line = dumpListResult.Items[i].SubItems[0].Text + "," +
                         CommonFunc_R.IncludeCommmaAddDblQrt(dumpListResult.Items[i].SubItems[1].Text) + "," +
-                        dumpListResult.Items[i].SubItems[2].Text;
+                        CommonFunc_R.IncludeCommmaAddDblQrt(dumpListResult.Items[i].SubItems[2].Text);
                     output.WriteLine(line);
                 }
             }
@@ -809,7 +809,7 @@ namespace ADW
                 for (int i = 0; i < dumpListResult.Items.Count; i++)
                 {
                     line = CommonFunc_R.IncludeCommmaAddDblQrt(dumpListResult.Items[i].SubItems[0].Text) + "," +
-                        dumpListResult.Items[i].SubItems[1].Text;
+                        CommonFunc_R.IncludeCommmaAddDblQrt(dumpListResult.Items[i].SubItems[1].Text);
                     output.WriteLine(line);
                 }
             }

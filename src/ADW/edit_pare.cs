@@ -111,6 +111,7 @@ namespace ADW
 					error_domain_cache = CommonFunc.DCtoDCDN(DomainPath);
 					return false;
 				}
+				finally{ de1.Dispose();}
 				success_domain_cache = CommonFunc.DCtoDCDN(DomainPath);
 			}
 
@@ -126,6 +127,7 @@ namespace ADW
 				msg = "アクセスできません";
 				return false;
 			}
+			finally{ de.Dispose();}
 
 			return true;
 		}
@@ -158,6 +160,7 @@ namespace ADW
 					error_domain_cache = CommonFunc.DCtoDCDN(DomainPath);
 					return false;
 				}
+				finally{ de1.Dispose();}
 				success_domain_cache = CommonFunc.DCtoDCDN(DomainPath);
 			}
 
@@ -498,6 +501,7 @@ namespace ADW
             catch
             {
                 errLogAdd(msg_title(), "親オブジェクトが取得できません", DomainPath, "");
+                de2.Dispose();
 
                 return false;
             }
@@ -528,11 +532,14 @@ namespace ADW
 			if( isParentContainer )
 			{
                 errLogAdd(msg_title(), "親オブジェクトがコンテナではありません", DomainPath, "");
+				de2.Dispose();
 				return false;
 			}
 		
 			// de2 is the bound parent and is handed on for the subclass to create under.
-			return Create_Account(DomainPath, de2);
+			bool created = Create_Account(DomainPath, de2);
+			de2.Dispose();
+			return created;
 		}
 	}
 
@@ -577,6 +584,7 @@ namespace ADW
 					error_domain_cache = CommonFunc.DCtoDCDN(DomainPath);
 					return false;
 				}
+				finally{ de1.Dispose();}
 
 				success_domain_cache = CommonFunc.DCtoDCDN(DomainPath);
 			}
@@ -589,6 +597,7 @@ namespace ADW
 				msg = "アクセスできません";
 				return false;
 			}
+			finally{ de.Dispose();}
 
 			return true;
 		}
@@ -619,6 +628,7 @@ namespace ADW
 					error_domain_cache = CommonFunc.DCtoDCDN(DomainPath);
 					return false;
 				}
+				finally{ de1.Dispose();}
 
 				success_domain_cache = CommonFunc.DCtoDCDN(DomainPath);
 			}

@@ -309,11 +309,13 @@ namespace ADW
         {
           // Returning from a nested call only leaves that level; the parent loop ends because it
           // checks AbortCheck again.
+          ListBuff.Dispose();
           return;
         }
         path = ListBuff.Path;
         if (SerchExclude(path,msg_title()))
         {
+          ListBuff.Dispose();
           continue;
         }
 
@@ -326,10 +328,12 @@ namespace ADW
           case TADTypes.volume:
           case TADTypes.printqueue:
             {
+              ListBuff.Dispose();
               continue;
             }
           case TADTypes.unknown:
             {
+              ListBuff.Dispose();
               continue;
             }
           case TADTypes.domaindns:
@@ -368,6 +372,7 @@ namespace ADW
               break;
             }
 			  }
+			  ListBuff.Dispose();
 			}
 		}
 

@@ -961,6 +961,7 @@ namespace ADW
                     DirectoryEntry AdMember = new DirectoryEntry(member);
                     result_st = grpInfoReadProc.Get_elementKeyObj(AdMember, elementKey_Index);
                     string objtypeStr = AdMember.SchemaClassName;
+                    AdMember.Dispose();
                     result_list.Add(result_st);
                     result_list_objType.Add(objtypeStr);
                 }

@@ -134,19 +134,19 @@ public static string Get_elementKeyObj(DirectoryEntry AdObj, int elementKeyIndex
 public static string Get_elementKey(string dn, int elementkeyIndex, ref string objType){
     dn = "LDAP://" + dn;
     CommonFunc.debug_DomainPath(ref dn);
-    DirectoryEntry AdObj = new DirectoryEntry(dn, CommonFunc.debug_user, CommonFunc.debug_pass, AuthenticationTypes.Secure);
-    objType = AdObj.SchemaClassName;
-    switch(elementkeyIndex){
-        case 0:
-            return AdObj.Properties["sAMAccountName"].Value.ToString();
-        case 1:
-            return CommonFunc.GetLeftCN(dn);
-        case 2:
-            return CommonFunc_R.DNtoRegularization(dn);
-        case 3:
-            return "LDAP://"+AdObj.Properties["distinguishedName"].Value.ToString();
-        default:
-            return CommonFunc.GetLeftCN(dn);}}
+    using (DirectoryEntry AdObj = new DirectoryEntry(dn, CommonFunc.debug_user, CommonFunc.debug_pass, AuthenticationTypes.Secure)){
+        objType = AdObj.SchemaClassName;
+        switch(elementkeyIndex){
+            case 0:
+                return AdObj.Properties["sAMAccountName"].Value.ToString();
+            case 1:
+                return CommonFunc.GetLeftCN(dn);
+            case 2:
+                return CommonFunc_R.DNtoRegularization(dn);
+            case 3:
+                return "LDAP://"+AdObj.Properties["distinguishedName"].Value.ToString();
+            default:
+                return CommonFunc.GetLeftCN(dn);}}}
 
 public static string Get_mainKeyObj(DirectoryEntry AdObj, int mainkeyIndex){
     switch(mainkeyIndex){

@@ -659,8 +659,9 @@ namespace ADW
             catch
             {
                 // If the group list cannot be read, the removal step is skipped and the join still
-                // runs.
-                in_rt = 0;
+                // runs, but the replace is reported as incomplete.
+                errLogAdd(msg_title, "所属グループが取得できません", dn, "");
+                in_rt = 2;
             }
 
             rt = usr_join_grp(dn, grp_array, ref msg);

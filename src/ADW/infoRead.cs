@@ -459,6 +459,7 @@ namespace ADW
                 default:
                     break;
             }
+            de.Dispose();
         }
 
         private void infoReadProcContainer(DirectoryEntry ContainerObj)

@@ -206,8 +206,12 @@ namespace ADW
                 //IADsOpenDSObjectでエラーが発生
                 return 2;
             }
+            finally
+            {
+                rootDSE.Dispose();
+            }
 
-            DirectoryEntry dseNtds;
+            DirectoryEntry dseNtds = null;
             string option;
             try
             {
@@ -217,9 +221,8 @@ namespace ADW
                     AuthenticationTypes.Secure);
 
                 option = dseNtds.Properties["options"].Value.ToString();
-                // Only the exact text "1" counts as a global catalog. Any other options value,
-                // including one with more bits set, returns 0.
-                if (option == "1")
+                // Bit 1 (IS_GC) marks a global catalog, whatever other bits are set.
+                if ((Convert.ToInt32(option) & 1) == 1)
                 {
                     // Return true if the server
                     // is hosting the global catalog.
@@ -235,6 +238,10 @@ namespace ADW
             catch
             {
                 return 3;
+            }
+            finally
+            {
+                if (dseNtds != null) dseNtds.Dispose();
             }
         }
 

@@ -183,6 +183,7 @@ namespace ADW
             catch
             {
                 errLogAdd(msg_title, "親オブジェクトが取得できません", DomainPath, "");
+                parent.Dispose();
                 return false;
             }
 
@@ -242,12 +243,15 @@ namespace ADW
             if (errFlg)
                     {
                         errLogAdd(msg_title, "親オブジェクトがコンテナではありません", DomainPath, "");
+                        parent.Dispose();
                         return false;
                     }
             if ( ! Create_Object_proc(DomainPath, parent) )
             {
+                parent.Dispose();
                 return false;
             }
+            parent.Dispose();
             return true;
         }
 

@@ -328,6 +328,7 @@ namespace ADW
 						li = resultListView.Items.Add(memberObj.SchemaClassName );
 						li.SubItems.Add("");
 						li.SubItems.Add(winntdumpProc.TranslateWinNTAccount(memberObj.Path ,l_servername));
+						memberObj.Dispose();
 						emptyflg = true;
 					}
 					// With no members, li is still the group row, so the group row is dropped and
@@ -340,10 +341,13 @@ namespace ADW
                     if (AbortCheck())
                     {
                         abortFunc();
+                        ChildObj.Dispose();
                         break;
                     }
 				}
+				ChildObj.Dispose();
 			}
+			winNTEntry.Dispose();
 			resultListView.EndUpdate();
 			// Column 0 is renamed to the mode text so SaveToFile writes this list as
 			// tab-separated.
