@@ -76,6 +76,8 @@ namespace ADW
         public int exec(string fn)
         {
             dumpListView = new ListView();
+            // 取得できたツリーが無くても空のツリーとして保存できるよう、見出しの列を置いておく
+            dumpListView.Columns.Add("");
 
             exportOU();
             saveOU(fn);
@@ -171,9 +173,6 @@ namespace ADW
             if (!de_exists_getObj(DomainPath, ref errMsg, out AdObj))
             {
                 errLogAdd(msg_title, errMsg, DomainPath, "");
-                // errLogAdd already adds errMsg to logBuff through warningLogAdd, so the message
-                // goes into the buffer twice here.
-                logBuff.Add(errMsg);
                 errEntryAdd(DomainPath);
                 return;
             }

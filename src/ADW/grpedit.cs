@@ -487,6 +487,7 @@ namespace ADW
                 errLogAdd(msg_title, "オブジェクトが取得できません", dn, "");
                 return 1;
             }
+            oUser.Dispose();
 
             // The member attribute stores a bare DN, so the provider prefix and domain path are
             // removed before the DN is written.
@@ -561,6 +562,7 @@ namespace ADW
                 errLogAdd(msg_title, "ユーザが取得できません", dn, "");
                 return 1;
             }
+            oUser.Dispose();
 
             dn = CommonFunc.debug_DeleteDomainPath(dn);
             dn = CommonFunc.DeleteLDAP(dn);
@@ -643,6 +645,7 @@ namespace ADW
                 {
                     DirectoryEntry groupDE = new DirectoryEntry(g);
                     memberOf.Add(groupDE.Properties["samAccountName"].Value);
+                    groupDE.Dispose();
                 }
 
                 in_rt = usr_remove_grp(dn, memberOf, ref msg);
@@ -662,6 +665,10 @@ namespace ADW
                 // runs, but the replace is reported as incomplete.
                 errLogAdd(msg_title, "所属グループが取得できません", dn, "");
                 in_rt = 2;
+            }
+            finally
+            {
+                user.Dispose();
             }
 
             rt = usr_join_grp(dn, grp_array, ref msg);
@@ -730,6 +737,7 @@ namespace ADW
                     }
                 }
             }
+            oGrp.Dispose();
 
             if (suc)
             {
@@ -793,6 +801,7 @@ namespace ADW
                     }
                 }
             }
+            oGrp.Dispose();
 
             if (suc)
             {
@@ -834,12 +843,17 @@ namespace ADW
                 {
                     DirectoryEntry groupDE = new DirectoryEntry(g);
                     memberOf.Add(groupDE.Properties["samAccountName"].Value ?? "");
+                    groupDE.Dispose();
                 }
             }
             catch
             {
                 errLogAdd(msg_title, "メンバが取得できません", grpdn, "");
                 return 1;
+            }
+            finally
+            {
+                group.Dispose();
             }
 
             in_rt = grpmembership_remove_usr(grpdn, memberOf, ref msg);

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Text;
+using System.Windows.Forms;
 using ADW;
 using Xunit;
 
@@ -24,6 +25,20 @@ namespace ADW.Tests
                     "member", "CN=ex_u1," + ou);
                 Dc.Add("CN=ex_g2,OU=Sub," + ou, "group", "sAMAccountName", "ex_g2", "groupType", "-2147483644",
                     "member", "CN=ex_u2,OU=Sub," + ou);
+                // 親の開けない CN だけを書き出しても、警告で続行すれば空の ou.dat が残る
+                Form2 f0 = new Form2();
+                f0.exportSelectList.Items.Add("LDAP://CN=ex_none,OU=ADWExpNone," + Dc.Domain);
+                f0.exportUserCheck.Checked = f0.exportGroupCheck.Checked = f0.exportPcCheck.Checked = f0.exportMemberCheck.Checked = false;
+                f0.exportFolderText.Text = dir + "exp0";
+                Directory.CreateDirectory(dir + "exp0");
+                Timer ok = new Timer();
+                ok.Interval = 100;
+                ok.Tick += delegate { foreach (Form w in Application.OpenForms) if (w is exp_imp_warningDlg) { ok.Stop(); w.DialogResult = DialogResult.OK; return; } };
+                ok.Start();
+                f0.exportRun();
+                ok.Stop();
+                Assert.Equal(0, new FileInfo(Path.Combine(dir + "exp0", "ou.dat")).Length);
+
                 Form2 f = new Form2();
                 string folder = dir + "exp";
                 Directory.CreateDirectory(folder);
