@@ -80,20 +80,20 @@ namespace AdsiEdit
 						value = "CN=" + value;
 						string newPath = "LDAP://" + value + "," + CommonFunc.GetParentDN(AdObj.Path);
 						string errAtr = "";
-						bool  under = false;
-					    DirectoryEntry parentde = null;
+						bool  nameUsed = false;
+					    DirectoryEntry targetde = null;
 						// An existing object at the new path blocks the rename unless its account
 						// name equals this object's, which means it is this object itself.
-						if (de_exists_getObj(newPath, ref errAtr, out parentde) == true)
+						if (de_exists_getObj(newPath, ref errAtr, out targetde) == true)
 						{
 							// Both objects are expected to have a sAMAccountName value.
-							string alphbet = parentde.Properties["sAMAccountName"].Value.ToString();
-							string alphbet_2 = AdObj.Properties["sAMAccountName"].Value.ToString();
-							parentde.Dispose();
-							if (alphbet != alphbet_2)//上記の処理でnewPathのオブジェクトが存在エラーで戻らなかった場合、自分自身のパスを変更している可能性があるので、その場合を除外する
-								under = true;//指定した上位グループの下にすでにすでに同じ名前が命名に使用されている
+							string targetAccount = targetde.Properties["sAMAccountName"].Value.ToString();
+							string ownAccount = AdObj.Properties["sAMAccountName"].Value.ToString();
+							targetde.Dispose();
+							if (targetAccount != ownAccount)//上記の処理でnewPathのオブジェクトが存在エラーで戻らなかった場合、自分自身のパスを変更している可能性があるので、その場合を除外する
+								nameUsed = true;//指定した上位グループの下にすでにすでに同じ名前が命名に使用されている
 						}
-						if (under)//指定した上位グループの下にすでにすでに同じ名前が命名に使用されている
+						if (nameUsed)//指定した上位グループの下にすでにすでに同じ名前が命名に使用されている
 						{
 							errLogAdd("オブジェクト名変更", "オブジェクト名はすでに使用されています[" + value + "]", AdObj.Path, "");
 						}

@@ -1,4 +1,5 @@
 using System.DirectoryServices;
+using ActiveDs;
 
 namespace AdsiEdit
 {
@@ -21,15 +22,15 @@ namespace AdsiEdit
             string param = "grouptype";
             // Only the security and distribution values are accepted; any other value is rejected
             // before grouptype is read.
-            bool a = false;
+            bool valid = false;
 
             if (value == AdwParamValue.grpType_s)
-                a = true;
+                valid = true;
 
             if (value == AdwParamValue.grpType_m)
-                a = true;
+                valid = true;
 
-            if (a == false)
+            if (valid == false)
                 return false;            
 
             bool secure = true;
@@ -46,8 +47,7 @@ namespace AdsiEdit
 
             if (secure == true)
             {
-                // unchecked is needed because 0x80000000 does not fit in a positive int.
-                AdObj.Properties[param].Value = secu | unchecked((int)0x80000000);
+                AdObj.Properties[param].Value = secu | (int)ADS_GROUP_TYPE_ENUM.ADS_GROUP_TYPE_SECURITY_ENABLED;
             }
             else
             {
@@ -80,13 +80,13 @@ namespace AdsiEdit
             int secu = (int)AdObj.Properties["grouptype"].Value;
 
             //グローバルの値を削除
-            secu = secu & ~2;
+            secu = secu & ~(int)ADS_GROUP_TYPE_ENUM.ADS_GROUP_TYPE_GLOBAL_GROUP;
 
             //次にローカルの値を削除
-            secu = secu & ~4;
+            secu = secu & ~(int)ADS_GROUP_TYPE_ENUM.ADS_GROUP_TYPE_DOMAIN_LOCAL_GROUP;
 
             //次にユニバーサルの値を削除
-            secu = secu & ~8;
+            secu = secu & ~(int)ADS_GROUP_TYPE_ENUM.ADS_GROUP_TYPE_UNIVERSAL_GROUP;
 
             // Returns grouptype with all three scope bits cleared and the security bit kept, e.g.
             // 0x80000004 becomes 0x80000000; the directory entry itself is not changed.
@@ -109,13 +109,13 @@ namespace AdsiEdit
 
             // Later checks override earlier ones, so if more than one scope bit is set, universal
             // wins over global and global wins over local. Returns 0 when none is set.
-            if ((grp & 4) != 0)
+            if ((grp & (int)ADS_GROUP_TYPE_ENUM.ADS_GROUP_TYPE_DOMAIN_LOCAL_GROUP) != 0)
                 ret = local;
             
-            if ((grp & 2) != 0)
+            if ((grp & (int)ADS_GROUP_TYPE_ENUM.ADS_GROUP_TYPE_GLOBAL_GROUP) != 0)
                 ret = global;
             
-            if ((grp & 8) != 0)
+            if ((grp & (int)ADS_GROUP_TYPE_ENUM.ADS_GROUP_TYPE_UNIVERSAL_GROUP) != 0)
                 ret = universal;
 
             return ret;
@@ -140,16 +140,16 @@ namespace AdsiEdit
                 switch (to_grp)
                 {
                         // ローカル =1
-                    case 1:
-                        AdObj.Properties["grouptype"].Value = secu | 4;
+                    case local:
+                        AdObj.Properties["grouptype"].Value = secu | (int)ADS_GROUP_TYPE_ENUM.ADS_GROUP_TYPE_DOMAIN_LOCAL_GROUP;
                         break;
                         //グローバル =2
-                    case 2:
-                        AdObj.Properties["grouptype"].Value = secu | 2;
+                    case global:
+                        AdObj.Properties["grouptype"].Value = secu | (int)ADS_GROUP_TYPE_ENUM.ADS_GROUP_TYPE_GLOBAL_GROUP;
                         break;
                         //ユニバーサル =3
-                    case 3:
-                        AdObj.Properties["grouptype"].Value = secu | 8;
+                    case universal:
+                        AdObj.Properties["grouptype"].Value = secu | (int)ADS_GROUP_TYPE_ENUM.ADS_GROUP_TYPE_UNIVERSAL_GROUP;
                         break;
 
                 }
@@ -186,19 +186,19 @@ namespace AdsiEdit
                 // The directory does not allow a direct change between local and global scope, so
                 // a local or global group is first made universal and only then moved to the
                 // target scope.
-                if ((nowType == 1) || (nowType == 2))
+                if ((nowType == local) || (nowType == global))
                 {
                     // If this first commit fails, the group keeps its original scope, and the
                     // message names the target scope.
-                    if (to_GroupScopeChange(AdObj, 3) == false)
+                    if (to_GroupScopeChange(AdObj, universal) == false)
                     {
-                        if (nextType == 3)
+                        if (nextType == universal)
                             msg = "ローカルグループがメンバに含まれているためユニバーサルグループへ変更できません";
 
-                        if (nextType == 2)
+                        if (nextType == global)
                             msg = "ローカルグループがメンバに含まれているためグローバルグループへ変更できません";
 
-                        if (nextType == 1)
+                        if (nextType == local)
                             msg = "ローカルグループ変更のためのユニバーサルグループ化に失敗しました";
                         
                       
@@ -206,25 +206,25 @@ namespace AdsiEdit
                     }
 
                     // When the target is universal, the first step has already done the work.
-                    if (nextType == 3)
+                    if (nextType == universal)
                         ret = true;
 
-                    if (nextType == 1)
-                        ret = to_GroupScopeChange(AdObj, 1);
+                    if (nextType == local)
+                        ret = to_GroupScopeChange(AdObj, local);
 
-                    if (nextType == 2)
-                        ret = to_GroupScopeChange(AdObj, 2);
+                    if (nextType == global)
+                        ret = to_GroupScopeChange(AdObj, global);
 
                 }
 
                 // A universal group can be changed straight to local or global in a single commit.
-                if (nowType == 3)
+                if (nowType == universal)
                 {
-                    if (nextType == 1)
-                        ret = to_GroupScopeChange(AdObj, 1);
+                    if (nextType == local)
+                        ret = to_GroupScopeChange(AdObj, local);
 
-                    if (nextType == 2)
-                        ret = to_GroupScopeChange(AdObj, 2);
+                    if (nextType == global)
+                        ret = to_GroupScopeChange(AdObj, global);
                 }
 
                 if (ret == true)
@@ -235,10 +235,10 @@ namespace AdsiEdit
                 {
                     // If the second step fails after the universal step succeeded, the group stays
                     // universal, even though false is returned.
-                    if (nextType == 1)
+                    if (nextType == local)
                         msg = "ローカルグループへの変更に失敗しました";
 
-                    if (nextType == 2)
+                    if (nextType == global)
                         msg = "グローバルグループへの変更に失敗しました";
                 }
 

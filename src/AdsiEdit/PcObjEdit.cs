@@ -91,18 +91,18 @@ namespace AdsiEdit
                     // e.g. "PC01" becomes "CN=PC01".
                     value = "CN="+value;
                     string t_ldap = "LDAP://" + value + "," + CommonFunc.GetParentDN(AdObj.Path);
-                    string ph = "";
+                    string msg = "";
                     bool samaccountname_conflict = false;
                     DirectoryEntry de_tgt;
                     // When an object already exists at the target name, the rename is refused only
                     // if its sAMAccountName differs; the same account name counts as the same
                     // object.
-                    if (de_exists_getObj(t_ldap, ref ph, out de_tgt))
+                    if (de_exists_getObj(t_ldap, ref msg, out de_tgt))
                     {
-                        string ph_accountname = de_tgt.Properties["sAMAccountName"].Value.ToString();
+                        string tgt_accountname = de_tgt.Properties["sAMAccountName"].Value.ToString();
                         string this_accountname = AdObj.Properties["sAMAccountName"].Value.ToString();
                         de_tgt.Dispose();
-                        if (ph_accountname != this_accountname)
+                        if (tgt_accountname != this_accountname)
                             samaccountname_conflict = true;
                     }
 
@@ -140,9 +140,9 @@ namespace AdsiEdit
                     // 0x1002 when disabling and goes back to 0x1000 when enabling.
                     int flg = (int)AdObj.Properties["userAccountControl"].Value;
                     if (value_b)
-                        AdObj.Properties["userAccountControl"].Value = flg | 0x00000002;
+                        AdObj.Properties["userAccountControl"].Value = flg | (int)UFValue.uf_account_disable;
                     else
-                        AdObj.Properties["userAccountControl"].Value = flg & ~0x00000002;
+                        AdObj.Properties["userAccountControl"].Value = flg & ~(int)UFValue.uf_account_disable;
                     res = true;
                 }
                 AdObj.CommitChanges();

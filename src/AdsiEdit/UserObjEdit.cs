@@ -185,12 +185,12 @@ namespace AdsiEdit
                     value = "CN=" + value;
                     // The new DN keeps the current parent, as in "CN=new,<parent DN>".
                     string ldap = "LDAP://" + value + "," + CommonFunc.GetParentDN(AdObj.Path);
-                    string tmpAcc = "";
+                    string msg = "";
                     bool errChk = false;
                     System.DirectoryServices.DirectoryEntry objTmp;
                     
                     //既存重複チェック
-                    if (de_exists_getObj(ldap, ref tmpAcc, out objTmp))
+                    if (de_exists_getObj(ldap, ref msg, out objTmp))
                     {
                         // An object that already has the name blocks the rename only if it is a
                         // different account. A matching sAMAccountName means it is this object.
@@ -481,8 +481,8 @@ namespace AdsiEdit
                 //	シフトを表すバイト列
                 byte[] shift = new byte[21];
                 //	入力値を変換
-                string[] param_zero_ = value.Split('/');
-                foreach (string parm in param_zero_)
+                string[] days = value.Split('/');
+                foreach (string parm in days)
                 {
                     int shift_off = -1;
                     //日付を判別
@@ -514,8 +514,8 @@ namespace AdsiEdit
 
                     //	時0-15,20-24の場合を変換
                     string hours_str = parm.Remove(0, 1);
-                    string[] hours_zero_ = hours_str.Split(',');
-                    foreach (string h in hours_zero_)
+                    string[] hourRanges = hours_str.Split(',');
+                    foreach (string h in hourRanges)
                     {
                         if (h != "")
                         {
@@ -552,16 +552,16 @@ namespace AdsiEdit
                             }
                             else if (i <= 8)
                             {
-                                shift_bit[1] += (byte)Math.Pow(2, (double)i - 1);
+                                shift_bit[1] += (byte)Math.Pow(2, i - 1);
                             }
                             else if ((9 <= i) && ((i <= 16)))
                             {
-                                shift_bit[2] += (byte)Math.Pow(2, (double)i - 9);
+                                shift_bit[2] += (byte)Math.Pow(2, i - 9);
 
                             }
                             else if ((17 <= i) && ((i <= 23)))
                             {
-                                shift_bit[3] += (byte)Math.Pow(2, (double)i - 17);
+                                shift_bit[3] += (byte)Math.Pow(2, i - 17);
                             }
                         }
                     }

@@ -62,10 +62,10 @@ namespace AdsiEdit
 				if (ace.ObjectType != null) {
 					// ObjectType is compared in lower case, so the GUID here must stay lower case.
 					if(ace.ObjectType.ToLower()=="{ab721a53-1e2f-11d0-9819-00aa0040529b}") {
-						if((ace.Trustee.ToLower() == "everyone") && ( ace.AceType == 6 )){
+						if((ace.Trustee.ToLower() == "everyone") && ( ace.AceType == (int)ActiveDs.ADS_ACETYPE_ENUM.ADS_ACETYPE_ACCESS_DENIED_OBJECT )){
 							pwflg = true;
 						}
-						if((ace.Trustee.ToLower() == @"nt authority\self") && ( ace.AceType == 6 )){
+						if((ace.Trustee.ToLower() == @"nt authority\self") && ( ace.AceType == (int)ActiveDs.ADS_ACETYPE_ENUM.ADS_ACETYPE_ACCESS_DENIED_OBJECT )){
 							pwflgSelf = true;
 						}
 					}
@@ -84,7 +84,7 @@ namespace AdsiEdit
 			ActiveDs.IADsLargeInteger pwdlastsetObj = (ActiveDs.IADsLargeInteger)AdUser.Properties["pwdLastSet"].Value;
 			// Joins the two 32-bit halves: HighPart 1, LowPart 5 gives 4294967301. A zero value
 			// means the password must change at the next logon.
-			pwdlastset = (long)pwdlastsetObj.HighPart * (long)4294967296 + (long)pwdlastsetObj.LowPart;
+			pwdlastset = (long)pwdlastsetObj.HighPart * 4294967296 + pwdlastsetObj.LowPart;
 			return pwdlastset == 0;
 		}
 
@@ -131,9 +131,6 @@ namespace AdsiEdit
 			// existing value is patched in place.
 			if( de.Properties["userParameters"].Value == null ){	// new 
 				NoParameters = true;
-			}else{
-				string w_userParameters = de.Properties["userParameters"].Value.ToString();
-				byte[] b_userParameters = System.Text.Encoding.Unicode.GetBytes( w_userParameters);
 			}
 			if( NoParameters ){			// userParameters プロパティがサポートしてない場合（Win2KサーバAD)
 				Set_userParameters_AllowDialin_overWrite( ref de , DialFlg );
