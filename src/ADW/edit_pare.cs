@@ -343,7 +343,7 @@ namespace ADW
 		//引数へ直接、変数を渡してほしいので intで返すのは行わない      
 		protected virtual void Set_JParam_to_EParam_interface(ref string[] param)
 		{
-			Set_JParam_to_EParam(0,ref param);
+			Set_JParam_to_EParam(AdsiEdit.AdwParamValue.user_TypeIndex,ref param);
 		}
 
 		//アカウント作成(サブクラスで定義させてください)

@@ -41,7 +41,7 @@ namespace ADW
         {
             if ((readGrp.Result.Count() > 0))
             {
-                ResultList_ObjResult(1,readGrp);
+                ResultList_ObjResult(AdsiEdit.AdwParamValue.group_TypeIndex,readGrp);
             }
         }
     }

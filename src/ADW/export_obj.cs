@@ -172,7 +172,7 @@ namespace ADW
 
     virtual protected void Set_JParam_to_EParam_interface(ref string[] param)
     {
-      Set_JParam_to_EParam(0, ref param);
+      Set_JParam_to_EParam(AdsiEdit.AdwParamValue.user_TypeIndex, ref param);
     }
     
     protected void Set_JParam_to_EParam(int type_i,ref string[] param)

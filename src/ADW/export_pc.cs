@@ -42,7 +42,7 @@ namespace ADW
       // With no results, nothing is written, not even the header row.
       if (readPc.Result.Count() > 0)
       {
-        ResultList_ObjResult(2, readPc);
+        ResultList_ObjResult(AdsiEdit.AdwParamValue.pc_TypeIndex, readPc);
       }
     }
 	}

@@ -29,5 +29,5 @@ namespace ADW
 	
 	protected override void ResultList(){
 		if (readUsr.Result.Count() > 0){
-			ResultList_ObjResult(0, readUsr);}}
+			ResultList_ObjResult(AdsiEdit.AdwParamValue.user_TypeIndex, readUsr);}}
 }}

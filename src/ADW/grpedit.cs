@@ -136,10 +136,10 @@ namespace ADW
 
             switch (list_mode)
             {
-                case 0:
+                case csv_Md:
                     CSVStart(list);
                     break;
-                case 1:
+                case tab_Md:
                     TABStart(list);
                     break;
             }
@@ -401,14 +401,14 @@ namespace ADW
                 {
                     switch (list_mode)
                     {
-                        case 0:
+                        case csv_Md:
                             CommonFunc.DivCommna(str, ref tmp);
                             // A comma record with an empty first field has no path to take a
                             // domain from.
                             if (tmp.Strings[0] == "") continue;
                             dn = CommonFunc.RemovalQuota(tmp.Strings[0]);
                             break;
-                        case 1:
+                        case tab_Md:
                             str = CommonFunc.RemoveTab(str);
                             dn = CommonFunc.RemovalQuota(str);
                             break;

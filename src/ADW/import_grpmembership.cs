@@ -78,7 +78,7 @@ namespace ADW
             // Domains are rewritten before the cache is built, so the cache sees the target
             // domain's paths.
             replaceNewDomains(ref grp_st_list, domain);//グループのパスにドメインも指定してもらう
-            list_mode = 1;
+            list_mode = tab_Md;
             edit_mode = 0;
 
             if (!MakeGrpCache(grp_st_list))

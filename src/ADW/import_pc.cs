@@ -68,7 +68,7 @@ namespace ADW
 
             //■■ samaccountname設定
             //失敗したらユーザーを作れないのでここでリターン
-            if (!(editPc.paramSet(objAdUser, paramName, wordvalue ,2)))
+            if (!(editPc.paramSet(objAdUser, paramName, wordvalue, AdsiEdit.AdwParamValue.pc_TypeIndex)))
             {
                 errLogAdd(paramName, "コンピュータ名(Win2000以前)の設定に失敗しました。ｱｶｳﾝﾄ名が重複している可能性があります[" + wordvalue + "]", objAdUser.Path, "");
                 return false;
@@ -79,7 +79,7 @@ namespace ADW
 
                 wordvalue = "4128";//UF_WORKSTATION_TRUST_ACCOUNT + UF_ACCOUNTDISABLE + UF_PASSWD_NOTREQD(0x0080)
                 // 4128 is 4096 + 32.
-                if (!(editPc.paramSet(objAdUser, "accountControl", wordvalue, 2)))
+                if (!(editPc.paramSet(objAdUser, "accountControl", wordvalue, AdsiEdit.AdwParamValue.pc_TypeIndex)))
                 {
                     errLogAdd(paramName, "コンピュータアカウントのアカウントフラグ設定に失敗しました[UF_WORKSTATION_TRUST_ACCOUNT+UF_ACCOUNTDISABLE+UF_PASSWD_NOTREQD(4128)]", objAdUser.Path, "");
                     return false;
@@ -89,7 +89,7 @@ namespace ADW
                 paramName = "password";
                 wordvalue = wordPC_Pass;
                 // The password is the lower-case name plus "$", as built by make_pcNameParameter.
-                if (!(editPc.paramSet(objAdUser, paramName, wordvalue, 2)))
+                if (!(editPc.paramSet(objAdUser, paramName, wordvalue, AdsiEdit.AdwParamValue.pc_TypeIndex)))
                 {
                     errLogAdd("setpassword", "コンピュータアカウントのパスワードの設定に失敗しました",objAdUser.Path,"");
                     return false;
@@ -102,7 +102,7 @@ namespace ADW
             paramName = "accountdisabled";
             // The disabled flag defaults to "false" when the section does not set it.
             wordvalue = param_ini.ReadString(edit_pare.param_sec, paramName, "false");
-            if (!(editPc.paramSet(objAdUser, paramName, wordvalue, 2)))
+            if (!(editPc.paramSet(objAdUser, paramName, wordvalue, AdsiEdit.AdwParamValue.pc_TypeIndex)))
             {
                 errLogAdd("accountdisabled", "コンピュータアカウントの無効に失敗しました", objAdUser.Path, "");
                 return false;
@@ -113,7 +113,7 @@ namespace ADW
             wordvalue = param_ini.ReadString(edit_pare.param_sec, paramName, "");
             if (wordvalue != "")
             {
-                if (!(editPc.paramSet(objAdUser, paramName, wordvalue, 2)))
+                if (!(editPc.paramSet(objAdUser, paramName, wordvalue, AdsiEdit.AdwParamValue.pc_TypeIndex)))
                 {
                     errLogAdd("accountuser", "コンピュータアカウントの管理アカウントの設定に失敗しました[" + wordvalue + "]", objAdUser.Path, "");
                     return false;

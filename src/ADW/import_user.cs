@@ -121,7 +121,7 @@ namespace ADW {
                 // After a failed attribute write the entry is re-bound from DomainPath, so later
                 // attributes are written on a fresh entry instead of one holding the failed
                 // change; the row is then reported as failed.
-                if (!editUsr.paramSet(de, param_name, param_value, 0)) {
+                if (!editUsr.paramSet(de, param_name, param_value, AdsiEdit.AdwParamValue.user_TypeIndex)) {
                     de = new DirectoryEntry(DomainPath, CommonFunc.debug_user, CommonFunc.debug_pass,
                         AuthenticationTypes.Secure);
                     account_flg = false;
@@ -134,7 +134,7 @@ namespace ADW {
                 param_name = "userPrincipalName";
                 param_value = param_ini.ReadString(edit_pare.param_sec, "samaccountname", "")
                     + "@" + CommonFunc.DCtoFQDN(de.Path);
-                if (!editUsr.paramSet(de, param_name, param_value, 0)) {
+                if (!editUsr.paramSet(de, param_name, param_value, AdsiEdit.AdwParamValue.user_TypeIndex)) {
                     de = new DirectoryEntry(DomainPath, CommonFunc.debug_user, CommonFunc.debug_pass,
                         AuthenticationTypes.Secure);
                     errLogAdd("userPrincipalName", "ログオン名[" + param_value + "]の設定に失敗しました。重複の可能性もあります", de.Path, "");

@@ -70,19 +70,19 @@ namespace ADW
                     case 0:
                         sec_general = user_Sec;
                         sec_option = user_Option;
-                        Arrind = 0; break;
+                        Arrind = infoReadObj.user_TypeIndex; break;
                     case 1:
                         sec_general = group_Sec;
                         sec_option = group_Option;
-                        Arrind = 1; break;
+                        Arrind = infoReadObj.group_TypeIndex; break;
                     case 2:
                         sec_general = pc_Sec;
                         sec_option = pc_Option;
-                        Arrind = 2; break;
+                        Arrind = infoReadObj.pc_TypeIndex; break;
                     case 3:
                         sec_general = ou_Sec;
                         sec_option = ou_Option;
-                        Arrind = 3; break;
+                        Arrind = infoReadObj.ou_TypeIndex; break;
                 }
 
                 int mainkey = -1;
@@ -143,19 +143,19 @@ namespace ADW
                     case 0:
                         sec_general = user_Sec;
                         sec_option = user_Option;
-                        Arrind = 0; break;
+                        Arrind = infoReadObj.user_TypeIndex; break;
                     case 1:
                         sec_general = group_Sec;
                         sec_option = group_Option;
-                        Arrind = 1; break;
+                        Arrind = infoReadObj.group_TypeIndex; break;
                     case 2:
                         sec_general = pc_Sec;
                         sec_option = pc_Option;
-                        Arrind = 2; break;
+                        Arrind = infoReadObj.pc_TypeIndex; break;
                     case 3:
                         sec_general = ou_Sec;
                         sec_option = ou_Option;
-                        Arrind = 3; break;
+                        Arrind = infoReadObj.ou_TypeIndex; break;
                 }
 
                 int mainkey = -1;
@@ -321,26 +321,26 @@ namespace ADW
             if (readUsr.Result.Count() > 0)
             {
                 infoReadListView.Items.Add("#ユーザ");
-                ResultList_ObjResult(0, readUsr);
+                ResultList_ObjResult(infoReadObj.user_TypeIndex, readUsr);
                 // The empty row separates one object type's block from the next.
                 infoReadListView.Items.Add("");
             }
             if (readGrp.Result.Count() > 0)
             {
                 infoReadListView.Items.Add("#グループ");
-                ResultList_ObjResult(1, readGrp);
+                ResultList_ObjResult(infoReadObj.group_TypeIndex, readGrp);
                 infoReadListView.Items.Add("");
             }
             if (readPc.Result.Count() > 0)
             {
                 infoReadListView.Items.Add("#コンピュータ");
-                ResultList_ObjResult(2, readPc);
+                ResultList_ObjResult(infoReadObj.pc_TypeIndex, readPc);
                 infoReadListView.Items.Add("");
             }
             if (readOu.Result.Count() > 0)
             {
                 infoReadListView.Items.Add("#OU");
-                ResultList_ObjResult(3, readOu);
+                ResultList_ObjResult(infoReadObj.ou_TypeIndex, readOu);
             }
         }
 

@@ -27,7 +27,7 @@ namespace ADW
             for (int i = 0; i < Param.Count(); i++)
             {
                 param = Param.Strings[i].ToLower();
-                switch (JudgeParam(1, param))
+                switch (JudgeParam(group_TypeIndex, param))
                 {
                     // JudgeParam result 0 marks an attribute this object type cannot supply; codes
                     // with no case give an empty field.
@@ -55,9 +55,8 @@ namespace ADW
 
                 if (param == "grouptype")
                 {
-                    // Bit 0x80000000 of groupType set means grpType_s, clear means grpType_m; the
-                    // unchecked cast lets the high bit be tested on a signed int.
-                    if (((int)AdObj.Properties[param].Value & unchecked((int)0x80000000)) != 0)
+                    // Bit 0x80000000 of groupType set means grpType_s, clear means grpType_m.
+                    if (((int)AdObj.Properties[param].Value & (int)ActiveDs.ADS_GROUP_TYPE_ENUM.ADS_GROUP_TYPE_SECURITY_ENABLED) != 0)
                         ret = AdsiEdit.AdwParamValue.grpType_s;
                     else
                         ret = AdsiEdit.AdwParamValue.grpType_m;
@@ -68,11 +67,11 @@ namespace ADW
                     // Scope reads "grouptype", not the requested name; the checks run 2, 4, 8 in
                     // order, so when several bits are set the last match wins.
                     int grpType = (int)AdObj.Properties["grouptype"].Value;
-                    if ((grpType & 2) != 0)
+                    if ((grpType & (int)ActiveDs.ADS_GROUP_TYPE_ENUM.ADS_GROUP_TYPE_GLOBAL_GROUP) != 0)
                         ret = AdsiEdit.AdwParamValue.grpScope_g;
-                    if ((grpType & 4) != 0)
+                    if ((grpType & (int)ActiveDs.ADS_GROUP_TYPE_ENUM.ADS_GROUP_TYPE_DOMAIN_LOCAL_GROUP) != 0)
                         ret = AdsiEdit.AdwParamValue.grpScope_l;
-                    if ((grpType & 8) != 0)
+                    if ((grpType & (int)ActiveDs.ADS_GROUP_TYPE_ENUM.ADS_GROUP_TYPE_UNIVERSAL_GROUP) != 0)
                         ret = AdsiEdit.AdwParamValue.grpScope_u;
                 }
 

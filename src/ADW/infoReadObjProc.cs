@@ -127,7 +127,7 @@ namespace ADW
         {
             // Bit 0x2 of userAccountControl is the disabled flag. The attribute must be present,
             // or the unboxing cast throws.
-            int flags = ( int )AdObj.Properties["userAccountControl"].Value & 0x2;
+            int flags = ( int )AdObj.Properties["userAccountControl"].Value & ( int )AdsiEdit.UFValue.uf_account_disable;
             if ( flags == 0 )
                 return false;
             return true;
@@ -142,7 +142,7 @@ namespace ADW
         public static bool Get_ads_uf_dont_expire_passwd(DirectoryEntry AdObj)
         {
             // Bit 0x10000 of userAccountControl is the password-never-expires flag.
-            int flags = ( int )AdObj.Properties["userAccountControl"].Value & 0x10000;
+            int flags = ( int )AdObj.Properties["userAccountControl"].Value & ( int )AdsiEdit.UFValue.uf_dont_expire_passwd;
             if ( flags == 0 )
                 return false;
             return true;

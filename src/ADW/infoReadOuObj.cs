@@ -68,7 +68,7 @@ namespace ADW
             {
                 val = Param.Strings[i].ToLower();
 
-                switch (JudgeParam(3, val))
+                switch (JudgeParam(ou_TypeIndex, val))
                 {
                     // A judge result of 0 is written as "#n/a", while unrecognised kinds give an
                     // empty field, so the two cases stay distinguishable in the CSV.

@@ -38,7 +38,7 @@ namespace ADW
                 // GetInfo_ overrides must use lower-case literals.
                 param = this.Param.Strings[i].ToLower();
 
-                switch (JudgeParam(2, param))
+                switch (JudgeParam(pc_TypeIndex, param))
                 {
                     case 0:
                         result = "#n/a";

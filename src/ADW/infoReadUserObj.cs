@@ -24,7 +24,7 @@ namespace ADW {
                 key = Param.Strings[i].ToLower();
                 // JudgeParam picks the reader by attribute kind; an unknown kind (0) writes
                 // "#n/a", any code without a case here writes an empty field.
-                switch (JudgeParam(0, key)) {
+                switch (JudgeParam(user_TypeIndex, key)) {
                     case 0:
                         value = "#n/a";
                         break;

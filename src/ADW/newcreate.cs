@@ -67,7 +67,7 @@ namespace ADW
         /// </summary>
         private void Set_JParam_to_EParam(ref string[] param)
         {
-            int accType = 0;
+            int accType = AdwParamValue.user_TypeIndex;
             switch (CommonFunc.ADTypejudge(AdsClass))
             {
                 case TADTypes.user:
@@ -353,7 +353,7 @@ namespace ADW
                 if (param_key.ToLower() == "userprincipalname") upnRecFlg = true;
                 // A failed paramSet may leave uncommitted changes in the cached entry. Rebinding
                 // from DomainPath discards them so later keys start clean.
-                if (!editUsr.paramSet(newobj, param_key, param_str, 0))
+                if (!editUsr.paramSet(newobj, param_key, param_str, AdwParamValue.user_TypeIndex))
                 {
                     newobj = new DirectoryEntry(DomainPath, 
                         CommonFunc.debug_user, CommonFunc.debug_pass, AuthenticationTypes.Secure);
@@ -365,7 +365,7 @@ namespace ADW
             {
                 param_key = "userPrincipalName";
                 param_str = param_ini.ReadString(param_sec, "samaccountname", "") + "@" + CommonFunc.DCtoFQDN(newobj.Path);
-                if (!editUsr.paramSet(newobj, param_key, param_str, 0))
+                if (!editUsr.paramSet(newobj, param_key, param_str, AdwParamValue.user_TypeIndex))
                 {
                     newobj = new DirectoryEntry(DomainPath, 
                         CommonFunc.debug_user, CommonFunc.debug_pass, AuthenticationTypes.Secure);
@@ -551,20 +551,20 @@ namespace ADW
 
             param_key = "samaccountname";
             param_str = pc_name_2k;
-            if (!editPc.paramSet(newobj, param_key, param_str, 2))
+            if (!editPc.paramSet(newobj, param_key, param_str, AdwParamValue.pc_TypeIndex))
             {
                 errLogAdd(param_key, "コンピュータ名(Win2000以前)の設定に失敗しました。アカウント名が重複している可能性があります[" + param_str + "]", newobj.Path, "");
                 return false;
             }
 
-            if (!editPc.paramSet(newobj, "accountControl", "4128", 2))
+            if (!editPc.paramSet(newobj, "accountControl", "4128", AdwParamValue.pc_TypeIndex))
             {
                 errLogAdd(param_key, "コンピュータアカウントのアカウントフラグ設定に失敗しました[UF_WORKSTATION_TRUST_ACCOUNT+UF_ACCOUNTDISABLE+UF_PASSWD_NOTREQD(4128)]", newobj.Path, "");
                 return false;
             }
 
             param_key = "password";
-            if (!editPc.paramSet(newobj, param_key, pc_pass, 2))
+            if (!editPc.paramSet(newobj, param_key, pc_pass, AdwParamValue.pc_TypeIndex))
             {
                 errLogAdd("setpassword", "コンピュータアカウントのパスワードの設定に失敗しました", newobj.Path, "");
                 return false;
@@ -572,7 +572,7 @@ namespace ADW
             
             param_key = "accountdisabled";
             param_str = param_ini.ReadString(param_sec, "accountdisabled", "false");
-            if (!editPc.paramSet(newobj, param_key, param_str, 2))
+            if (!editPc.paramSet(newobj, param_key, param_str, AdwParamValue.pc_TypeIndex))
             {
                 errLogAdd("accountdisabled", "コンピュータアカウントの無効に失敗しました", newobj.Path, "");
                 return false;
@@ -582,7 +582,7 @@ namespace ADW
             param_str = param_ini.ReadString(param_sec, "accountuser", "");
             if (param_str != "")
             {
-                if (!editPc.paramSet(newobj, param_key, param_str, 2))
+                if (!editPc.paramSet(newobj, param_key, param_str, AdwParamValue.pc_TypeIndex))
                 {
                     errLogAdd("accountuser", "コンピュータアカウントの管理アカウントの設定に失敗しました[" + param_str + "]", newobj.Path, "");
                     return false;

@@ -94,7 +94,7 @@ namespace ADW
         public static string GetDONT_EXPIRE_PASSWD(DirectoryEntry ChildObj)
         {
             int flag = 0;
-            flag = (int)ChildObj.Properties["UserFlags"].Value & 65536;
+            flag = (int)ChildObj.Properties["UserFlags"].Value & (int)AdsiEdit.UFValue.uf_dont_expire_passwd;
             if (flag == 0)
             {
                 return "False";
@@ -105,7 +105,7 @@ namespace ADW
         public static string GetACCOUNTDISABLE(DirectoryEntry ChildObj)
         {
             int flag = 0;
-            flag = (int)ChildObj.Properties["UserFlags"].Value & 2;
+            flag = (int)ChildObj.Properties["UserFlags"].Value & (int)AdsiEdit.UFValue.uf_account_disable;
             if (flag == 0)
             {
                 return "False";
@@ -116,7 +116,7 @@ namespace ADW
         public static string GetLOCKOUTE(DirectoryEntry ChildObj)
         {
             int flag = 0;
-            flag = (int)ChildObj.Properties["UserFlags"].Value & 16;
+            flag = (int)ChildObj.Properties["UserFlags"].Value & (int)AdsiEdit.UFValue.uf_lockout;
             if (flag == 0)
             {
                 return "False";
