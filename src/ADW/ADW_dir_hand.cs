@@ -91,7 +91,6 @@ namespace ADW
       string fn_directory = Path.GetDirectoryName(fn);
 
       IniFile export_ini = new IniFile(fn);
-      TStringList fn_list = new TStringList();
       
 
       // Bit mask of the sections present: ou=1, user=2, group=4, computer=8, membership=16. For
@@ -154,7 +153,7 @@ namespace ADW
 
       for (int i = 0; i < fn_list.Count(); i++)
       {
-        string fn = exp_ini.ReadString(exp_sec, fn_list.Strings[i].ToString(), "");
+        string fn = exp_ini.ReadString(exp_sec, fn_list.Strings[i], "");
         // Each key in the section names a data file that is looked up beside the exp file; every
         // missing file adds one message to msg.
         if (!File.Exists(exp_crd + "\\" + fn))
@@ -213,8 +212,6 @@ namespace ADW
     /// </summary>
     void startImport(string new_domain)
     {
-      TStringList fn_list_ou = new TStringList();
-
       //カウンタはこのメソッドではリセットしない
 
       bool flg = true;
@@ -319,7 +316,7 @@ namespace ADW
       TStringList buff = new TStringList();
       for (int i = 0; i < fn_list.Count() ; i++)
       {
-        fn_path = fn_list.Strings[i].ToString();
+        fn_path = fn_list.Strings[i];
         buff.LoadFromFile(fn_path);
         iret = import_ou_obj.exec(buff, to_domain, fn_domain);
         // -1 means aborted and stops at once; any other value is a warning count summed over all
@@ -403,7 +400,7 @@ namespace ADW
 
       for (int i = 0; i < fn_list.Count() ; i++)
       {
-        fn_path = fn_list.Strings[i].ToString();
+        fn_path = fn_list.Strings[i];
         buff.LoadFromFile(fn_path);
         
         iret = import_user_obj.exec(buff, to_domain, random_password, ref password_list);
@@ -415,7 +412,6 @@ namespace ADW
 
         if (password_list.Count() >0)
         {
-          string export_dir_name = Path.GetDirectoryName(fn_path) + "\\";
           int password_list_num = 1;
           // Picks the first unused number so earlier password files are never overwritten, e.g. if
           // 1 and 2 exist, 3 is used.
@@ -488,7 +484,7 @@ namespace ADW
 			TStringList buff = new TStringList();
 			for (int i = 0; i < fn_list.Count() ; i++)
       {
-        fn_path = fn_list.Strings[i].ToString();
+        fn_path = fn_list.Strings[i];
         buff.LoadFromFile(fn_path);
 
         iret = import_group_obj.exec(buff, to_domain);
@@ -548,7 +544,7 @@ namespace ADW
 			TStringList buff = new TStringList();
 			for (int i = 0; i < fn_list.Count() ; i++)
       {
-        fn_path = fn_list.Strings[i].ToString();
+        fn_path = fn_list.Strings[i];
         buff.LoadFromFile(fn_path);
 
         iret = import_pc_obj.exec(buff, to_domain);
@@ -617,7 +613,7 @@ namespace ADW
 			TStringList buff = new TStringList();
 			for (int i = 0; i < fn_list.Count() ; i++)
       {
-        fn_path = fn_list.Strings[i].ToString();
+        fn_path = fn_list.Strings[i];
         buff.LoadFromFile(fn_path);
 
         iret = import_grpmembership_obj.exec(buff, to_domain);

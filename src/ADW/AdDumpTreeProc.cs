@@ -105,21 +105,20 @@ namespace ADW
         //指定したレベルに文字列があるか検索する
         private static int Tree_SearchNode(string rdn, int startIndex, int searchLevel, bool objTypeFlg, ListView treeListView)
         {
-            ListView t_tree=treeListView;
             if (objTypeFlg)
             {
-                for (int i = startIndex; i <= t_tree.Items.Count - 1; ++i)
+                for (int i = startIndex; i <= treeListView.Items.Count - 1; ++i)
                 {
                     // With a type column, level n is stored in subitem n instead of n-1.
-                    if (t_tree.Items[i].SubItems.Count >= searchLevel + 1 && t_tree.Items[i].SubItems[searchLevel].Text.ToLower() == rdn.ToLower())
+                    if (treeListView.Items[i].SubItems.Count >= searchLevel + 1 && treeListView.Items[i].SubItems[searchLevel].Text.ToLower() == rdn.ToLower())
                         return i;
                 }
             }
             else
             {
-                for (int i = startIndex; i <= t_tree.Items.Count - 1; ++i)
+                for (int i = startIndex; i <= treeListView.Items.Count - 1; ++i)
                 {
-                    if (t_tree.Items[i].SubItems.Count >= searchLevel && t_tree.Items[i].SubItems[searchLevel - 1].Text.ToLower() == rdn.ToLower())
+                    if (treeListView.Items[i].SubItems.Count >= searchLevel && treeListView.Items[i].SubItems[searchLevel - 1].Text.ToLower() == rdn.ToLower())
                         return i;
                 }
             }

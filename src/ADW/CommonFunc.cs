@@ -42,8 +42,6 @@ namespace ADW
             int ipos = dp.IndexOf("://") + 3;
             int dpos = dp.IndexOf("/", ipos);
             if ( dpos == -1 ) return dp;
-            string ip = dp.Substring(ipos, 3);
-            string dome = dp.Substring(dpos, 3);
             dp = dp.Remove(ipos, dpos - ipos + 1);
             return dp;
         }

@@ -38,8 +38,7 @@ namespace ADW
             {
                 return false;
             }
-            DirectoryEntry de = new DirectoryEntry(RootDSE,null,null,AuthenticationTypes.Secure);
-            de.Dispose();
+            DirectoryEntry de;
             try
             {
                 de = GetDirectoryEntry(RootDSE);

@@ -16,7 +16,7 @@ namespace ADW
 	{
 		public const string param_ini_FileName = "param.ini";
 		public static string param_sec = "param_sec";
-		public static int max_item = (int)preview.get_max_item_static();
+		public static int max_item = preview.get_max_item_static();
 		public IniFile paramTable;
 
         public dele_LogAdd LogAdd;
@@ -452,13 +452,12 @@ namespace ADW
 
             TStringList strls = new TStringList();
             CommonFunc.DivCommna(attr_str, ref strls);
-            strls.Count();
 
-            string[] ret = new string[strls.Count() + 0];
+            string[] ret = new string[strls.Count()];
             // Column 0 is always named AdsPath, whatever the header calls it.
             ret[0] = "AdsPath";
             for (i = 1; i < strls.Count(); i++)
-                ret[i] = strls.Strings[i].ToString();
+                ret[i] = strls.Strings[i];
 
             return ret;
         }

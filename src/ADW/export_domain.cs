@@ -118,7 +118,7 @@ namespace ADW
             select_listbox.Clear();
             for (int i = 0; i < tmpList.Count(); i++)
             {
-                select_listbox.Add(tmpList.Strings[i].ToString());
+                select_listbox.Add(tmpList.Strings[i]);
             }
         }
 

@@ -157,7 +157,7 @@ namespace ADW
       string[] param_str_temp = new string[export_param.Count()];
       for (int i = 0; i < export_param.Count(); i++)
       {
-        param_str_temp[i] = export_param.Strings[i].ToString();
+        param_str_temp[i] = export_param.Strings[i];
       }
 
       Set_JParam_to_EParam_interface(ref param_str_temp);
@@ -244,7 +244,6 @@ namespace ADW
 			}
 
       DirectoryEntry DomainPathde = new DirectoryEntry(DomainPath, CommonFunc.debug_user, CommonFunc.debug_pass, AuthenticationTypes.Secure);
-			string DomainPathdePath = DomainPathde.Path;
 			// SchemaClassName is lowercased before the class name is mapped to a TADTypes value.
 			string DomainPathdeclass = DomainPathde.SchemaClassName.ToLower();
 

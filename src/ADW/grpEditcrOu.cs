@@ -132,7 +132,7 @@ namespace ADW
                     // two characters are ignored.
                     if ((frec.Length >= 2) && (frec.Substring(0, 1) != "#") && (frec.Substring(0, 2) != "\"#"))
                     {
-                        grpedit_Start(CommonFunc.RemovalQuota(frec.ToString()));
+                        grpedit_Start(CommonFunc.RemovalQuota(frec));
                     }
                 }
             }
@@ -277,7 +277,6 @@ namespace ADW
 
                 foreach (SearchResult R in RES)
                 {
-                    string dn = R.Path;
                     grp_obj_list.Add(R.Properties["samaccountname"][0].ToString());
                 }
                 RES.Dispose();

@@ -182,8 +182,6 @@ namespace ADW
 
             string ObjClsType = AdObj.SchemaClassName;
 
-            string objtype_str = ObjClsType;
-
             // The key that identifies the object in the first data column. Its form depends on
             // mainKey_Index.
             string mainkey = grpInfoReadProc.Get_mainKeyObj(AdObj, mainKey_Index);
@@ -212,7 +210,7 @@ namespace ADW
                     // row.
                     if (getMode != mdJoinGrp) { break; }
                     get_join_group(AdObj, ref result_st, ref result_list_objType);
-                    CSVWrite(mainkey, g_objTypeFlg, objtype_str, result_st);
+                    CSVWrite(mainkey, g_objTypeFlg, ObjClsType, result_st);
                     break;
                 case TADTypes.group:
                     if (getMode == mdJoinGrp)
@@ -223,7 +221,7 @@ namespace ADW
                     {
                         get_group_membership(AdObj, ref result_st, ref result_list_objType);
                     }
-                    CSVWrite(mainkey, g_objTypeFlg, objtype_str, result_st);
+                    CSVWrite(mainkey, g_objTypeFlg, ObjClsType, result_st);
                     break;
 
                 // 対象外　想定できない
@@ -271,8 +269,6 @@ namespace ADW
 
                 ObjClsType = Children.SchemaClassName;
 
-                string objtype_str = ObjClsType;
-
                 string mainkey = grpInfoReadProc.Get_mainKeyObj(Children, mainKey_Index);
 
                 // The lists are reused across children. Without the clear, each row would carry
@@ -289,7 +285,7 @@ namespace ADW
                             break;
                         }
                         get_join_group(Children, ref result_st, ref result_list_objType);
-                        CSVWrite(mainkey, g_objTypeFlg, objtype_str, result_st);
+                        CSVWrite(mainkey, g_objTypeFlg, ObjClsType, result_st);
                         break;
                     case TADTypes.group:
                         if (getMode == mdJoinGrp)
@@ -300,7 +296,7 @@ namespace ADW
                         {
                             get_group_membership(Children, ref result_st, ref result_list_objType);
                         }
-                        CSVWrite(mainkey, g_objTypeFlg, objtype_str, result_st);
+                        CSVWrite(mainkey, g_objTypeFlg, ObjClsType, result_st);
                         break;
                     case TADTypes.domaindns:
                     case TADTypes.organizationalunit:
@@ -377,7 +373,7 @@ namespace ADW
             gprInfoRead_ListView.BeginUpdate();
             for (int cnt = 0; cnt < target_list.Count(); cnt++)
             {
-                string target = (string)target_list.Strings[cnt];
+                string target = target_list.Strings[cnt];
 
                 LogAdd(msg_title, "アクセスします", target, "");
 
@@ -666,8 +662,6 @@ namespace ADW
 
             string ObjClsType = AdObj.SchemaClassName;
 
-            string objtype_str = ObjClsType;
-
             string mainkey = grpInfoReadProc.Get_mainKeyObj(AdObj, mainKey_Index);
 
             ArrayList result_st = new ArrayList();
@@ -687,7 +681,7 @@ namespace ADW
                 case TADTypes.computer:
                     if (getMode != mdJoinGrp) { break; }
                     get_join_group(AdObj, ref result_st, ref result_list_objType);
-                    TABWrite(mainkey, g_objTypeFlg, objtype_str, result_st, result_list_objType);
+                    TABWrite(mainkey, g_objTypeFlg, ObjClsType, result_st, result_list_objType);
                     break;
                 case TADTypes.group:
                     if (getMode == mdJoinGrp)
@@ -698,7 +692,7 @@ namespace ADW
                     {
                         get_group_membership(AdObj, ref result_st, ref result_list_objType);
                     }
-                    TABWrite(mainkey, g_objTypeFlg, objtype_str, result_st, result_list_objType);
+                    TABWrite(mainkey, g_objTypeFlg, ObjClsType, result_st, result_list_objType);
                     break;
 
                 // 対象外　想定できない
@@ -741,8 +735,6 @@ namespace ADW
 
                 ObjClsType = Children.SchemaClassName;
 
-                string objtype_str = ObjClsType;
-
                 string mainkey = grpInfoReadProc.Get_mainKeyObj(Children, mainKey_Index);
 
                 result_st.Clear();
@@ -754,7 +746,7 @@ namespace ADW
                     case TADTypes.computer:
                         if (getMode != mdJoinGrp) { break; }
                         get_join_group(Children, ref result_st, ref result_list_objType);
-                        TABWrite(mainkey, g_objTypeFlg, objtype_str, result_st, result_list_objType);
+                        TABWrite(mainkey, g_objTypeFlg, ObjClsType, result_st, result_list_objType);
                         break;
                     case TADTypes.group:
                         if (getMode == mdJoinGrp)
@@ -765,7 +757,7 @@ namespace ADW
                         {
                             get_group_membership(Children, ref result_st, ref result_list_objType);
                         }
-                        TABWrite(mainkey, g_objTypeFlg, objtype_str, result_st, result_list_objType);
+                        TABWrite(mainkey, g_objTypeFlg, ObjClsType, result_st, result_list_objType);
                         break;
                     case TADTypes.domaindns:
                     case TADTypes.organizationalunit:

@@ -25,8 +25,7 @@ public static string Get_PrimaryGroupID(DirectoryEntry AdObj){
 public static string GetAccountToSID(DirectoryEntry AdObj){
     // Reads only the first objectSid value and parses the binary form from offset 0.
     SecurityIdentifier sid = new SecurityIdentifier(AdObj.Properties["objectSid"][0] as byte[], 0);
-    System.String x = sid.Value;
-    return x;}
+    return sid.Value;}
 
 public static string Get_SIDtoObjName(string sid_str, int elementKeyIndex){
     // Binds to the object by its SID in the <SID=...> form instead of by its DN.
@@ -87,7 +86,7 @@ static void ABC_Sort(bool objTypeFlg, ref ArrayList result_list, ref ArrayList r
         for (int i=0; i<result_list.Count; i++){
             string tmp = result_list[i].ToString();
             int cc_pos_rev = CommonFunc.Get_DNLastCommaPos(cc, tmp);
-            result_list_objType[i] = tmp.ToString().Substring(cc_pos_rev+1);
+            result_list_objType[i] = tmp.Substring(cc_pos_rev+1);
             result_list[i] = tmp.Substring(0,cc_pos_rev);}
     }else{
         result_list.Sort();}}

@@ -179,7 +179,7 @@ namespace ADW
                             }
                             //文字列の修正
                             string dn_obj_name = CommonFunc.RemoveTab(strVal);
-                            csv_list[cro_level] = (object)dn_obj_name;
+                            csv_list[cro_level] = dn_obj_name;
 
 
                             //レベル読むのが飛ばされている

@@ -61,9 +61,6 @@ namespace ADW {
             System.DirectoryServices.DirectoryEntry de = de_parent.Children.Add("CN=" + Name, "user");
             string param_name = "samaccountname";
             string param_value = param_ini.ReadString(edit_pare.param_sec, param_name, "");
-            string work;
-
-            work = param_value;
 
             // Without samAccountName nothing is committed and the row is logged and skipped.
             if (param_value == "") {
@@ -90,7 +87,7 @@ namespace ADW {
                 de.Invoke("SetPassword",new object[] {pass_str});
                 // Recorded only after SetPassword succeeds, so the list holds just passwords
                 // actually applied.
-                AddPasswordList(DomainPath, work, pass_str);
+                AddPasswordList(DomainPath, param_value, pass_str);
             } catch {
                 // A rejected password stops the row: the account already exists but no further
                 // attributes are set.

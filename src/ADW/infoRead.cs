@@ -130,7 +130,6 @@ namespace ADW
             paramIniFile.Clear();
 
             GroupBox grpbox;
-            bool area;
             string param1, param2;
             string sec_general = "";
             string sec_option = "";
@@ -175,8 +174,7 @@ namespace ADW
                         {
                             if (grpbox.Controls[i] is CheckBox)
                             {
-                                area = ((CheckBox)grpbox.Controls[i]).Checked;
-                                if (area)
+                                if (((CheckBox)grpbox.Controls[i]).Checked)
                                 {
                                     param1 = ((CheckBox)grpbox.Controls[i]).Text;
                                     param2 = CommonFunc.ParamTableRev(Arrind, param1, paramTable);
@@ -302,7 +300,7 @@ namespace ADW
 
             //内容
             infoReadListView.BeginUpdate();
-            TStringList tmpWK = new TStringList(); ;
+            TStringList tmpWK = new TStringList();
             for (int i = 0; i < infoObj.Result.Count(); i++)
             {
                 // DivCommna splits the quoted CSV record back into cells; cell 0 is the main key.
@@ -402,7 +400,6 @@ namespace ADW
             // The entry is bound with the configured credentials and Secure authentication;
             // objects found below it use the same binding through Children.
             DirectoryEntry de = new DirectoryEntry(DomainPath, CommonFunc.debug_user, CommonFunc.debug_pass, AuthenticationTypes.Secure);
-            string objPath = de.Path;
             string objClass = de.SchemaClassName.ToLower();
 
             // The starting point itself is read if its type is selected; container-like classes

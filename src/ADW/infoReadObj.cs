@@ -103,8 +103,7 @@ namespace ADW
             // returned.
             try
             {
-                string ret = AdObj.Properties[param].Value.ToString();
-                return ret;
+                return AdObj.Properties[param].Value.ToString();
             }
             catch
             {
@@ -119,7 +118,7 @@ namespace ADW
             {
                 foreach (string str in AdObj.Properties[param])
                 {
-                    ret = ret + str.ToString() + ",";
+                    ret = ret + str + ",";
                 }
                 // An empty or missing property fails on Substring(-1) or on the enumeration, so
                 // the catch returns an empty string. Values are joined with commas and the

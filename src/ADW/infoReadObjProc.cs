@@ -95,9 +95,7 @@ namespace ADW
             System.Security.Principal.SecurityIdentifier sid = new System.Security.Principal.SecurityIdentifier(
      AdObj.Properties["objectSid"][0] as byte[], 0);
 
-            string szRetSid = sid.Value;
-
-            return szRetSid;
+            return sid.Value;
         }
 
         /// <summary>
@@ -135,8 +133,7 @@ namespace ADW
 
         public static bool Get_isAccountLock(DirectoryEntry AdObj)
         {
-            bool isAccountLock = Convert.ToBoolean(AdObj.InvokeGet("IsAccountLocked"));
-            return isAccountLock;
+            return Convert.ToBoolean(AdObj.InvokeGet("IsAccountLocked"));
         }
 
         public static bool Get_ads_uf_dont_expire_passwd(DirectoryEntry AdObj)
@@ -559,9 +556,7 @@ namespace ADW
 
             LogonHoursParamGet(AdObj, ref hoursFlg);
 
-            string retMsgStr = LogonHourStrMake(hoursFlg);
-
-            return retMsgStr;
+            return LogonHourStrMake(hoursFlg);
         }
 
         /// <summary>
@@ -667,8 +662,6 @@ namespace ADW
             byte[] signatureNibble = binaryReader.ReadBytes(2);
             byte[] pVer = binaryReader.ReadBytes(2);
 
-            string utf16AsciSifnature = Encoding.Unicode.GetString(signatureNibble);
-
             // This word is used as the number of property entries that follow. If it is larger
             // than the stream holds, ReadBytes returns short arrays and BitConverter throws.
             ushort ver = BitConverter.ToUInt16(pVer, 0);
@@ -681,7 +674,6 @@ namespace ADW
 
                 ushort propNameLengthWord = BitConverter.ToUInt16(propNameLength, 0);
                 ushort propValueLengthWord = BitConverter.ToUInt16(propValueLength, 0);
-                ushort nullValue = BitConverter.ToUInt16(pNull, 0);
 
                 byte[] propName = binaryReader.ReadBytes(propNameLengthWord);
                 byte[] propValue = binaryReader.ReadBytes(propValueLengthWord);

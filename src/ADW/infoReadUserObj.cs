@@ -69,7 +69,7 @@ namespace ADW {
         /// an empty field instead of aborting the export.
         /// </summary>
         protected override string GetInfo_StrExF(System.DirectoryServices.DirectoryEntry AdObj,string param) {
-            string retValue,director,sid;
+            string retValue,director;
             int k;
             string str1, str2;
 
@@ -85,7 +85,7 @@ namespace ADW {
                     // Each direct report is reduced to its leftmost CN and joined with commas; the
                     // field is quoted later, so the commas stay inside one column.
                     foreach (string s in AdObj.Properties[param]) {
-                        director = CommonFunc.GetLeftCN(s.ToString());
+                        director = CommonFunc.GetLeftCN(s);
                         retValue = retValue + director + ",";
                     }
                     // With no direct reports retValue is still empty, Substring throws here, and
