@@ -85,7 +85,7 @@ namespace ADW
 
     
     //ファイルを開く
-    public static string open_exportFile(string fn, ref int bool_flg, ref TStringList msg)
+    public static string open_exportFile(string fn, ref int sec_flg, ref TStringList msg)
     {
       //フォルダ名
       string fn_directory = Path.GetDirectoryName(fn);
@@ -95,34 +95,34 @@ namespace ADW
 
       // Bit mask of the sections present: ou=1, user=2, group=4, computer=8, membership=16. For
       // example, ou+user+group gives 7.
-      bool_flg = 0;
+      sec_flg = 0;
       if (export_ini.ExistsSection(ini_sec_ou))
       {
-        bool_flg = 1;
+        sec_flg = 1;
         fileExistsCheck(export_ini, ini_sec_ou, fn_directory, ref msg);
       }
       
       if (export_ini.ExistsSection(ini_sec_user))
       {
-        bool_flg = bool_flg + 2;
+        sec_flg = sec_flg + 2;
         fileExistsCheck(export_ini, ini_sec_user, fn_directory, ref msg);
       }
       
       if (export_ini.ExistsSection(ini_sec_group))
       {
-        bool_flg = bool_flg + 4;
+        sec_flg = sec_flg + 4;
         fileExistsCheck(export_ini, ini_sec_group, fn_directory, ref msg);
       }
 
       if (export_ini.ExistsSection(ini_sec_computer))
       {
-        bool_flg = bool_flg + 8;
+        sec_flg = sec_flg + 8;
         fileExistsCheck(export_ini, ini_sec_computer, fn_directory, ref msg);
       }
       
       if (export_ini.ExistsSection(ini_sec_groupmembershp))
       {
-        bool_flg = bool_flg + 16;
+        sec_flg = sec_flg + 16;
         fileExistsCheck(export_ini, ini_sec_groupmembershp, fn_directory, ref msg);
       }
 
@@ -179,13 +179,13 @@ namespace ADW
     {
       read_ini(fn);
 
-      // "." is passed in and domainStr_Convert resolves it into the target domain; if it fails, id
+      // "." is passed in and domainStr_Convert resolves it into the target domain; if it fails, msg
       // holds the error text.
       string new_domain = ".";
-      string id = "";
-      if (!CommonFunc.domainStr_Convert(ref new_domain, ref id))
+      string msg = "";
+      if (!CommonFunc.domainStr_Convert(ref new_domain, ref msg))
       {
-        errLogAdd(msg_title, id, "", "");
+        errLogAdd(msg_title, msg, "", "");
         errLogAdd(msg_title, "ドメインへアクセスできません。中止します", "", "");
         return;
       }

@@ -23,9 +23,9 @@ namespace ADW
             // parents before their children.
             for (int i = l_st.Count() - 1; i >= 0; i--)
             {
-                string debuglist = "LDAP://" + l_st.Strings[i];
-                CommonFunc.debug_DomainPath(ref debuglist);
-                objType = Tree_GetObjectType(debuglist);
+                string ldapPath = "LDAP://" + l_st.Strings[i];
+                CommonFunc.debug_DomainPath(ref ldapPath);
+                objType = Tree_GetObjectType(ldapPath);
                 // If any level cannot be bound, building stops and an empty type is returned.
                 if (objType == "")
                     return "";
@@ -181,12 +181,12 @@ namespace ADW
             for (int i = 0; i < treeListView.Items.Count; i++)
             {
                 // Only the last subitem of each row is rewritten; "OU=Sales" becomes "Sales".
-                int last_emu = treeListView.Items[i].SubItems.Count - 1;
-                string item_last = treeListView.Items[i].SubItems[last_emu].Text;
+                int last_index = treeListView.Items[i].SubItems.Count - 1;
+                string item_last = treeListView.Items[i].SubItems[last_index].Text;
                 if (item_last.ToLower().IndexOf("ldap://") < 0)
                 {
                     item_last = item_last.Remove(0, item_last.IndexOf("=") + 1);
-                    treeListView.Items[i].SubItems[last_emu].Text = item_last;
+                    treeListView.Items[i].SubItems[last_index].Text = item_last;
                 }
             }
 

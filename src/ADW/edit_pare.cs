@@ -394,8 +394,8 @@ namespace ADW
                 if (csv_buff.Count() > lv.Columns.Count)
                 {
                     // Blank columns are added so each item can hold every field of the widest row.
-                    int a = lv.Columns.Count;
-                    for (int k = 1; k <= csv_buff.Count() - a; k++)
+                    int colCount = lv.Columns.Count;
+                    for (int k = 1; k <= csv_buff.Count() - colCount; k++)
                         lv.Columns.Add("");
                 }
 

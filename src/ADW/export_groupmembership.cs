@@ -63,8 +63,8 @@ namespace ADW {
 		// that object is a user or computer, the detail line is deleted.
 		TStringList l_st = new TStringList();
 		l_st.LoadFromFile(fn);
-		string resultClassName = "";
-		int and_pos = -1;
+		string errMsg = "";
+		int detail_pos = -1;
 		for (int i=l_st.Count()-1; i>=0 ; i--){//後方から比較していく
 		    string s = l_st.Strings[i];
 		    if (s == ""){//'空白をチェック
@@ -75,22 +75,22 @@ namespace ADW {
 		    	if (s.Substring(0, 2) == "\"#"){
 		    	continue;}}
 		    if (s.Substring(0, 1) == "\t" ){//'詳細行（続くオブジェクトのプライマリグループの取得）_を未チェックのみチェック
-		    	and_pos = i;
+		    	detail_pos = i;
 		    	continue;}//'前カウントを未チェックをチェックポジション
-		    if (and_pos == -1){//'チェック中のプライマリグループが無ければ
+		    if (detail_pos == -1){//'チェック中のプライマリグループが無ければ
 		    	continue;}
 		    string o_DomainPath = l_st.Strings[i];
 		    CommonFunc.debug_DomainPath(ref o_DomainPath);
 		    DirectoryEntry userCheck;
-		    if (!de_exists_getObj(o_DomainPath, ref resultClassName, out userCheck)){
+		    if (!de_exists_getObj(o_DomainPath, ref errMsg, out userCheck)){
 			    errLogAdd.Invoke(msg_title, "再チェックでアクセスできませんでした", o_DomainPath, "");
 			    // Resets the pending detail line so that it is not linked to an earlier object.
-			    and_pos = -1;
+			    detail_pos = -1;
 		    	continue;}
 			string o_SchemaClassName = userCheck.SchemaClassName;
 		    if (CommonFunc.ADTypejudge(o_SchemaClassName) == TADTypes.user || CommonFunc.ADTypejudge(o_SchemaClassName) == TADTypes.computer){//'上のオブジェクトを削除
-		    	l_st.Delete(and_pos);}
-		    and_pos = -1;}
+		    	l_st.Delete(detail_pos);}
+		    detail_pos = -1;}
 		l_st.SaveToFile(fn);}//'========================
 }
 }

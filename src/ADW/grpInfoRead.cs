@@ -1081,7 +1081,7 @@ namespace ADW
 
             string hd1 = "";             // mainkeyヘッダ
             string hd2 = "";             // elementkeyヘッダ
-            string tmp_objType_str = "";  // mainkey
+            string tmp_mainkey_str = "";  // mainkey
             string tmp_result_str = "";   // elementkey本体
             string tmp_1 = "";            // elementkey樹形図１行目（木構造）、ベタ打ち
             string tmp_2 = "";            // elementkey樹形図２行目（木構造）、ベタ打ち
@@ -1109,19 +1109,19 @@ namespace ADW
                     case 0:
                         hd1 += "オブジェクト(AdsPath),";
                         tmp_AdsPath = "adspath";
-                        tmp_objType_str = "\"LDAP://CN=ユーザ1,OU=営業部,DC=example,DC=local\"";
+                        tmp_mainkey_str = "\"LDAP://CN=ユーザ1,OU=営業部,DC=example,DC=local\"";
                         break;
                     case 1:
                         hd1 += "オブジェクト(コンテナ名),";
-                        tmp_objType_str = "ユーザ1";
+                        tmp_mainkey_str = "ユーザ1";
                         break;
                     case 2:
                         hd1 += "オブジェクト(階層表現),";
-                        tmp_objType_str = "example.local/営業部/ユーザ1";
+                        tmp_mainkey_str = "example.local/営業部/ユーザ1";
                         break;
                     case 3:
                          hd1 += "オブジェクト(親DN),コンテナ名,";
-                         tmp_objType_str = "\"LDAP://OU=営業部,DC=example,DC=local\",ユーザ1";
+                         tmp_mainkey_str = "\"LDAP://OU=営業部,DC=example,DC=local\",ユーザ1";
                         break;
                 }
 
@@ -1173,23 +1173,23 @@ namespace ADW
                     case 0:
                         hd1 += "グループ(AdsPath),";
                         tmp_AdsPath = "adspath";
-                        tmp_objType_str = "\"LDAP://CN=営業グループ,OU=営業部,DC=example,DC=local\"";
+                        tmp_mainkey_str = "\"LDAP://CN=営業グループ,OU=営業部,DC=example,DC=local\"";
                         break;
                     case 1:
                         hd1 += "グループ(コンテナ名),";
-                        tmp_objType_str = "営業グループ";
+                        tmp_mainkey_str = "営業グループ";
                         break;
                     case 2:
                         hd1 += "グループ(階層表現),";
-                        tmp_objType_str = "example.local/Sales/営業グループ";
+                        tmp_mainkey_str = "example.local/Sales/営業グループ";
                         break;
                     case 3:
                         hd1 += "グループ(アカウント名),";
-                        tmp_objType_str = "salesGrp";
+                        tmp_mainkey_str = "salesGrp";
                         break;
                     case 4:
                         hd1 += "グループ(親DN),コンテナ名";
-                        tmp_objType_str = "\"LDAP://OU=営業部,DC=example,DC=local\",営業グループ";
+                        tmp_mainkey_str = "\"LDAP://OU=営業部,DC=example,DC=local\",営業グループ";
                         break;
                 }
 
@@ -1270,19 +1270,19 @@ namespace ADW
             {
                 // CSV 所属グループ取得,CSV mainkey情報＋elementkey情報のみ
                 case 10:
-                    result_st = hd1 + "\r\n" + tmp_objType_str + "," + tmp_result_str;
+                    result_st = hd1 + "\r\n" + tmp_mainkey_str + "," + tmp_result_str;
                     break;
                 // CSV 所属グループ取得,CSV mainkey情報(objtype)＋elementkey情報
                 case 11:
-                    result_st = hd1 + "\r\nuser," + tmp_objType_str + "," + tmp_result_str;
+                    result_st = hd1 + "\r\nuser," + tmp_mainkey_str + "," + tmp_result_str;
                     break;
                 // CSV グループメンバシップ,CSV mainkey情報＋elementkey情報のみ
                 case 12:
-                    result_st = hd1 + "\r\n" + tmp_objType_str + "," + tmp_result_str;
+                    result_st = hd1 + "\r\n" + tmp_mainkey_str + "," + tmp_result_str;
                     break;
                 // CSV グループメンバシップ,CSV mainkey情報(objtype)＋elementkey情報
                 case 13:
-                    result_st = hd1 + "\r\ngroup," + tmp_objType_str + "," + tmp_result_str;
+                    result_st = hd1 + "\r\ngroup," + tmp_mainkey_str + "," + tmp_result_str;
                     break;
                 // 樹形図 : 所属グループ取得,コン＋ユーザ
                 case 18:
@@ -1307,15 +1307,15 @@ namespace ADW
                 case 36:
                     // Cases 34 and 36 share a format because, without the type column, the join
                     // and membership tab previews differ only in their text.
-                    result_st = hd1 + "\r\n" + tmp_objType_str + "\r\n      " + tmp_1 + "      " + tmp_2 + "      " + tmp_3;
+                    result_st = hd1 + "\r\n" + tmp_mainkey_str + "\r\n      " + tmp_1 + "      " + tmp_2 + "      " + tmp_3;
                     break;
                 // タブ 所属グループ取得,タブ mainkey情報(objtype)＋elementkey情報
                 case 35:
-                    result_st = hd1 + "\r\nuser   " + tmp_objType_str + "\r\ngroup        " + tmp_1 + "group        " + tmp_2 + "group        " + tmp_3;
+                    result_st = hd1 + "\r\nuser   " + tmp_mainkey_str + "\r\ngroup        " + tmp_1 + "group        " + tmp_2 + "group        " + tmp_3;
                     break;
                 // タブ グループメンバシップ,タブ mainkey情報(objtype)＋elementkey情報
                 case 37:
-                    result_st = hd1 + "\r\ngroup  " + tmp_objType_str + "\r\nuser         " + tmp_1 + "user         " + tmp_2 + "user         " + tmp_3;
+                    result_st = hd1 + "\r\ngroup  " + tmp_mainkey_str + "\r\nuser         " + tmp_1 + "user         " + tmp_2 + "user         " + tmp_3;
                     break;
             }
 

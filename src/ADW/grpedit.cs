@@ -830,7 +830,7 @@ namespace ADW
                 return 1;
             }
 
-            ArrayList memberOf = new ArrayList();
+            ArrayList members = new ArrayList();
 
             byte in_rt,rt;
 
@@ -838,12 +838,12 @@ namespace ADW
             // Members without an account name (contacts) cannot be named, so they stay.
             try
             {
-                object glist = group.Invoke("Members", null);
-                foreach (object g in ((System.Collections.IEnumerable)glist))
+                object mlist = group.Invoke("Members", null);
+                foreach (object m in ((System.Collections.IEnumerable)mlist))
                 {
-                    DirectoryEntry groupDE = new DirectoryEntry(g);
-                    memberOf.Add(groupDE.Properties["samAccountName"].Value ?? "");
-                    groupDE.Dispose();
+                    DirectoryEntry memberDE = new DirectoryEntry(m);
+                    members.Add(memberDE.Properties["samAccountName"].Value ?? "");
+                    memberDE.Dispose();
                 }
             }
             catch
@@ -856,7 +856,7 @@ namespace ADW
                 group.Dispose();
             }
 
-            in_rt = grpmembership_remove_usr(grpdn, memberOf, ref msg);
+            in_rt = grpmembership_remove_usr(grpdn, members, ref msg);
             msg = "";
 
             switch (in_rt)

@@ -104,7 +104,7 @@ namespace ADW
 			string csv_CN = CommonFunc.GetLeftCN(DomainPath);
 			// Children.Add only builds the entry in memory. Nothing is written until
 			// CommitChanges, so a bad name surfaces there.
-			DirectoryEntry csv_user = de_parent.Children.Add("CN=" + csv_CN, "group");
+			DirectoryEntry csv_group = de_parent.Children.Add("CN=" + csv_CN, "group");
 
 
 			adsiErrStr = "";
@@ -136,38 +136,38 @@ namespace ADW
 					{
 						// The security flag is ORed with the scope bit, while distribution groups
 						// carry the scope bit alone.
-						csv_user.Properties[adObj_grouptype].Value = ActiveDs.ADS_GROUP_TYPE_ENUM.ADS_GROUP_TYPE_SECURITY_ENABLED | ActiveDs.ADS_GROUP_TYPE_ENUM.ADS_GROUP_TYPE_GLOBAL_GROUP;
+						csv_group.Properties[adObj_grouptype].Value = ActiveDs.ADS_GROUP_TYPE_ENUM.ADS_GROUP_TYPE_SECURITY_ENABLED | ActiveDs.ADS_GROUP_TYPE_ENUM.ADS_GROUP_TYPE_GLOBAL_GROUP;
 					}
 					if (param == adObj_grpscope_l)//グループの範囲が ドメイン ローカル
 					{
-						csv_user.Properties[adObj_grouptype].Value = ActiveDs.ADS_GROUP_TYPE_ENUM.ADS_GROUP_TYPE_SECURITY_ENABLED | ActiveDs.ADS_GROUP_TYPE_ENUM.ADS_GROUP_TYPE_DOMAIN_LOCAL_GROUP;
+						csv_group.Properties[adObj_grouptype].Value = ActiveDs.ADS_GROUP_TYPE_ENUM.ADS_GROUP_TYPE_SECURITY_ENABLED | ActiveDs.ADS_GROUP_TYPE_ENUM.ADS_GROUP_TYPE_DOMAIN_LOCAL_GROUP;
 					}
 					if (param == adObj_grpscope_u)//グループの範囲が ユニバーサル
 					{
-						csv_user.Properties[adObj_grouptype].Value = ActiveDs.ADS_GROUP_TYPE_ENUM.ADS_GROUP_TYPE_SECURITY_ENABLED | ActiveDs.ADS_GROUP_TYPE_ENUM.ADS_GROUP_TYPE_UNIVERSAL_GROUP;
+						csv_group.Properties[adObj_grouptype].Value = ActiveDs.ADS_GROUP_TYPE_ENUM.ADS_GROUP_TYPE_SECURITY_ENABLED | ActiveDs.ADS_GROUP_TYPE_ENUM.ADS_GROUP_TYPE_UNIVERSAL_GROUP;
 					}
 				}
 				else//グループの種類が 配布
 				{
 					if (param == adObj_grpscope_g)//グループの範囲が グローバル
 					{
-						csv_user.Properties[adObj_grouptype].Value = ActiveDs.ADS_GROUP_TYPE_ENUM.ADS_GROUP_TYPE_GLOBAL_GROUP;
+						csv_group.Properties[adObj_grouptype].Value = ActiveDs.ADS_GROUP_TYPE_ENUM.ADS_GROUP_TYPE_GLOBAL_GROUP;
 					}
 					if (param == adObj_grpscope_l)//グループの範囲が ドメイン ローカル
 					{
-						csv_user.Properties[adObj_grouptype].Value = ActiveDs.ADS_GROUP_TYPE_ENUM.ADS_GROUP_TYPE_DOMAIN_LOCAL_GROUP;
+						csv_group.Properties[adObj_grouptype].Value = ActiveDs.ADS_GROUP_TYPE_ENUM.ADS_GROUP_TYPE_DOMAIN_LOCAL_GROUP;
 					}
 					if (param == adObj_grpscope_u)//グループの範囲が ユニバーサル
 					{
-						csv_user.Properties[adObj_grouptype].Value = ActiveDs.ADS_GROUP_TYPE_ENUM.ADS_GROUP_TYPE_UNIVERSAL_GROUP;
+						csv_group.Properties[adObj_grouptype].Value = ActiveDs.ADS_GROUP_TYPE_ENUM.ADS_GROUP_TYPE_UNIVERSAL_GROUP;
 					}
 				}
 			}
 			catch
 			{
 				msgStr = "グループの範囲もしくはグループの種類の適用に失敗しました";
-				errLogAdd(param, msgStr, csv_user.Path, adsiErrStr);
-				csv_user.Dispose();
+				errLogAdd(param, msgStr, csv_group.Path, adsiErrStr);
+				csv_group.Dispose();
 
 				return(false);
 			}
@@ -181,18 +181,18 @@ namespace ADW
 			if(param == "")param = CommonFunc.GetLeftCN(DomainPath);
 			try
 			{
-                csv_user.Properties[paramName].Value = param;
+                csv_group.Properties[paramName].Value = param;
 
                 // The first commit creates the object with its type and account name together, so
                 // a clash of CN or account name fails here.
-                csv_user.CommitChanges();
+                csv_group.CommitChanges();
             
             }
 			catch
 			{
 				msgStr = "グループ作成に失敗しました。作成したCN名とアカウント名が重複したか、グループの種類・グループの範囲の設定が失敗しました";
-				errLogAdd(paramName, msgStr, csv_user.Path, adsiErrStr);
-				csv_user.Dispose();
+				errLogAdd(paramName, msgStr, csv_group.Path, adsiErrStr);
+				csv_group.Dispose();
 
 				return(false);
 			}
@@ -213,15 +213,15 @@ namespace ADW
 				// The three keys already written are skipped so they are not applied twice. Every
 				// other key goes through editGrp one at a time.
 				if ((paramName.ToLower() != sKey_sAMAccountName) && (paramName.ToLower() != adObj_groupscope) && (paramName.ToLower() != adObj_grouptype) &&
-					(editGrp.paramSet(csv_user, paramName, param, AdwParamValue.group_TypeIndex) == false))
+					(editGrp.paramSet(csv_group, paramName, param, AdwParamValue.group_TypeIndex) == false))
 				{
-                    csv_user.Dispose();
-                    csv_user = new DirectoryEntry(DomainPath, CommonFunc.debug_user, CommonFunc.debug_pass, AuthenticationTypes.Secure);
+                    csv_group.Dispose();
+                    csv_group = new DirectoryEntry(DomainPath, CommonFunc.debug_user, CommonFunc.debug_pass, AuthenticationTypes.Secure);
 					ret = false;
 				}
 
 			}
-			csv_user.Dispose();
+			csv_group.Dispose();
 
 			return(ret);
 		}//Create_Account

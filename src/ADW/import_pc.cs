@@ -43,7 +43,7 @@ namespace ADW
             
 
             //CN=HogeのHogeを作る
-            DirectoryEntry objAdUser;
+            DirectoryEntry objAdPc;
             
             //　コンピュータのパラメーター初期化
             string wordPC_name;
@@ -60,7 +60,7 @@ namespace ADW
             }
 
             string cn_str = CommonFunc.GetLeftCN(DomainPath);
-            objAdUser = de_parent.Children.Add("CN=" + cn_str, "computer");
+            objAdPc = de_parent.Children.Add("CN=" + cn_str, "computer");
 
             //samaccountnameは必須
             string paramName = "samaccountname";
@@ -68,9 +68,9 @@ namespace ADW
 
             //■■ samaccountname設定
             //失敗したらユーザーを作れないのでここでリターン
-            if (!(editPc.paramSet(objAdUser, paramName, wordvalue, AdsiEdit.AdwParamValue.pc_TypeIndex)))
+            if (!(editPc.paramSet(objAdPc, paramName, wordvalue, AdsiEdit.AdwParamValue.pc_TypeIndex)))
             {
-                errLogAdd(paramName, "コンピュータ名(Win2000以前)の設定に失敗しました。ｱｶｳﾝﾄ名が重複している可能性があります[" + wordvalue + "]", objAdUser.Path, "");
+                errLogAdd(paramName, "コンピュータ名(Win2000以前)の設定に失敗しました。ｱｶｳﾝﾄ名が重複している可能性があります[" + wordvalue + "]", objAdPc.Path, "");
                 return false;
             }
             
@@ -79,9 +79,9 @@ namespace ADW
 
                 wordvalue = "4128";//UF_WORKSTATION_TRUST_ACCOUNT + UF_ACCOUNTDISABLE + UF_PASSWD_NOTREQD(0x0080)
                 // 4128 is 4096 + 32.
-                if (!(editPc.paramSet(objAdUser, "accountControl", wordvalue, AdsiEdit.AdwParamValue.pc_TypeIndex)))
+                if (!(editPc.paramSet(objAdPc, "accountControl", wordvalue, AdsiEdit.AdwParamValue.pc_TypeIndex)))
                 {
-                    errLogAdd(paramName, "コンピュータアカウントのアカウントフラグ設定に失敗しました[UF_WORKSTATION_TRUST_ACCOUNT+UF_ACCOUNTDISABLE+UF_PASSWD_NOTREQD(4128)]", objAdUser.Path, "");
+                    errLogAdd(paramName, "コンピュータアカウントのアカウントフラグ設定に失敗しました[UF_WORKSTATION_TRUST_ACCOUNT+UF_ACCOUNTDISABLE+UF_PASSWD_NOTREQD(4128)]", objAdPc.Path, "");
                     return false;
                 }
 
@@ -89,9 +89,9 @@ namespace ADW
                 paramName = "password";
                 wordvalue = wordPC_Pass;
                 // The password is the lower-case name plus "$", as built by make_pcNameParameter.
-                if (!(editPc.paramSet(objAdUser, paramName, wordvalue, AdsiEdit.AdwParamValue.pc_TypeIndex)))
+                if (!(editPc.paramSet(objAdPc, paramName, wordvalue, AdsiEdit.AdwParamValue.pc_TypeIndex)))
                 {
-                    errLogAdd("setpassword", "コンピュータアカウントのパスワードの設定に失敗しました",objAdUser.Path,"");
+                    errLogAdd("setpassword", "コンピュータアカウントのパスワードの設定に失敗しました",objAdPc.Path,"");
                     return false;
                 }
 
@@ -102,9 +102,9 @@ namespace ADW
             paramName = "accountdisabled";
             // The disabled flag defaults to "false" when the section does not set it.
             wordvalue = param_ini.ReadString(edit_pare.param_sec, paramName, "false");
-            if (!(editPc.paramSet(objAdUser, paramName, wordvalue, AdsiEdit.AdwParamValue.pc_TypeIndex)))
+            if (!(editPc.paramSet(objAdPc, paramName, wordvalue, AdsiEdit.AdwParamValue.pc_TypeIndex)))
             {
-                errLogAdd("accountdisabled", "コンピュータアカウントの無効に失敗しました", objAdUser.Path, "");
+                errLogAdd("accountdisabled", "コンピュータアカウントの無効に失敗しました", objAdPc.Path, "");
                 return false;
             }
 
@@ -113,9 +113,9 @@ namespace ADW
             wordvalue = param_ini.ReadString(edit_pare.param_sec, paramName, "");
             if (wordvalue != "")
             {
-                if (!(editPc.paramSet(objAdUser, paramName, wordvalue, AdsiEdit.AdwParamValue.pc_TypeIndex)))
+                if (!(editPc.paramSet(objAdPc, paramName, wordvalue, AdsiEdit.AdwParamValue.pc_TypeIndex)))
                 {
-                    errLogAdd("accountuser", "コンピュータアカウントの管理アカウントの設定に失敗しました[" + wordvalue + "]", objAdUser.Path, "");
+                    errLogAdd("accountuser", "コンピュータアカウントの管理アカウントの設定に失敗しました[" + wordvalue + "]", objAdPc.Path, "");
                     return false;
                 }
             }
@@ -134,11 +134,11 @@ namespace ADW
                 //セットできなかったパラメーター名を控えておく。
                 //設定済みの項目は除く
                 if (paramName.ToLower() != "samaccountname" && paramName.ToLower() != "password" && paramName.ToLower() != "accountdisabled" && paramName.ToLower() != "accountuser" && paramName.ToLower() != "accountcontrol" && (paramName.ToLower() != "w2k_account")
-                    && (!(editPc.paramSet(objAdUser, paramName, wordvalue, AdsiEdit.AdwParamValue.pc_TypeIndex))))
+                    && (!(editPc.paramSet(objAdPc, paramName, wordvalue, AdsiEdit.AdwParamValue.pc_TypeIndex))))
                 {
                     //DirectoryEntryのキャシュを破棄
-                    objAdUser = new DirectoryEntry(DomainPath, CommonFunc.debug_user, CommonFunc.debug_pass, System.DirectoryServices.AuthenticationTypes.Secure);
-                    // A failed key replaces objAdUser with a fresh entry bound to DomainPath,
+                    objAdPc = new DirectoryEntry(DomainPath, CommonFunc.debug_user, CommonFunc.debug_pass, System.DirectoryServices.AuthenticationTypes.Secure);
+                    // A failed key replaces objAdPc with a fresh entry bound to DomainPath,
                     // which drops unwritten cached properties.
                     paramSetSuccess = false;
                 }

@@ -628,13 +628,11 @@ namespace ADW
             if ( AdObj.Properties[ "userParameters" ].Value == null )
                 return "";
 
-            PropertyValueCollection pp = AdObj.Properties[ "userParameters" ];
-            String osj = ( String )pp[ 0 ];
-            UserParameters s = GetUserParameters( osj );
-            String sss = "";
-            sss = s.CtxWfProfilePath;
-            
-            return sss;
+            PropertyValueCollection values = AdObj.Properties[ "userParameters" ];
+            String userParametersValue = ( String )values[ 0 ];
+            UserParameters userParameters = GetUserParameters( userParametersValue );
+
+            return userParameters.CtxWfProfilePath;
         }
 
         /// <summary>
@@ -660,13 +658,13 @@ namespace ADW
 
             // Get the next two bytes - these indicate the property signature.
             byte[] signatureNibble = binaryReader.ReadBytes(2);
-            byte[] pVer = binaryReader.ReadBytes(2);
+            byte[] pCount = binaryReader.ReadBytes(2);
 
             // This word is used as the number of property entries that follow. If it is larger
             // than the stream holds, ReadBytes returns short arrays and BitConverter throws.
-            ushort ver = BitConverter.ToUInt16(pVer, 0);
+            ushort propCount = BitConverter.ToUInt16(pCount, 0);
 
-            for (int propIndex = 0; propIndex < ver; propIndex++)
+            for (int propIndex = 0; propIndex < propCount; propIndex++)
             {
                 byte[] propNameLength = binaryReader.ReadBytes(2);
                 byte[] propValueLength = binaryReader.ReadBytes(2);

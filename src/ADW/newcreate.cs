@@ -261,29 +261,29 @@ namespace ADW
         /// </summary>
         private bool Create_Object_proc(string DomainPath, DirectoryEntry de_parent)
         {
-            bool errFlg = false;
+            bool result = false;
             switch (CommonFunc.ADTypejudge(AdsClass))
             {
                 case TADTypes.domaindns:
-                    errFlg = Create_UsrObject(DomainPath, de_parent);
+                    result = Create_UsrObject(DomainPath, de_parent);
                     break;
                 case TADTypes.organizationalunit:
-                    errFlg = Create_UsrObject(DomainPath, de_parent);
+                    result = Create_UsrObject(DomainPath, de_parent);
                     break;
                 case TADTypes.user:
-                    errFlg = Create_UsrObject(DomainPath, de_parent);
+                    result = Create_UsrObject(DomainPath, de_parent);
                     break;
                 case TADTypes.builtindomain:
-                    errFlg = Create_UsrObject(DomainPath, de_parent);
+                    result = Create_UsrObject(DomainPath, de_parent);
                     break;
                 case TADTypes.container:
-                    errFlg = Create_UsrObject(DomainPath, de_parent);
+                    result = Create_UsrObject(DomainPath, de_parent);
                     break;
                 case TADTypes.group:
-                    errFlg = Create_GrpObject(DomainPath, de_parent);
+                    result = Create_GrpObject(DomainPath, de_parent);
                     break;
                 case TADTypes.computer:
-                    errFlg = Create_PcObject(DomainPath, de_parent);
+                    result = Create_PcObject(DomainPath, de_parent);
                     break;
                 case TADTypes.volume:
                     break;
@@ -292,7 +292,7 @@ namespace ADW
                 case TADTypes.unknown:
                     break;
             }
-            return errFlg;
+            return result;
         }
 
         /// <summary>
@@ -502,7 +502,7 @@ namespace ADW
                 return false;
             }
 
-            bool errFlg = true;
+            bool result = true;
             TStringList paramSt = new TStringList();
             paramSt.Text = param_ini.ReadSection(param_sec);
             for (int i = 0; i < paramSt.Count(); i++)
@@ -519,10 +519,10 @@ namespace ADW
                 {
                     newobj = new DirectoryEntry(DomainPath, 
                         CommonFunc.debug_user, CommonFunc.debug_pass, AuthenticationTypes.Secure);
-                    errFlg = false;
+                    result = false;
                 }
             }
-            return errFlg;
+            return result;
         }
 
         /// <summary>
@@ -589,7 +589,7 @@ namespace ADW
                 }
             }
 
-            bool errFlg = true;
+            bool result = true;
             TStringList paramSt = new TStringList();
             paramSt.Text = param_ini.ReadSection(param_sec);
             for (int i = 0; i < paramSt.Count(); i++)
@@ -610,10 +610,10 @@ namespace ADW
                 {
                     newobj = new DirectoryEntry(DomainPath,
                         CommonFunc.debug_user, CommonFunc.debug_pass, AuthenticationTypes.Secure);
-                    errFlg = false;
+                    result = false;
                 }
             }
-            return errFlg;
+            return result;
         }
 
         /// <summary>
