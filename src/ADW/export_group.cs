@@ -31,7 +31,7 @@ namespace ADW
             int ParamAndDnColmun = readGrp.Param.Count();
             // Adds columns until there is one per parameter plus one for the DN. Existing extra
             // columns are kept.
-            while ((((ParamAndDnColmun + 1) - (resultListView.Columns.Count)) > 0))
+            while (ParamAndDnColmun + 1 - resultListView.Columns.Count > 0)
             {
                 resultListView.Columns.Add("");
             }
@@ -39,7 +39,7 @@ namespace ADW
 
         protected override void ResultList()
         {
-            if ((readGrp.Result.Count() > 0))
+            if (readGrp.Result.Count() > 0)
             {
                 ResultList_ObjResult(AdsiEdit.AdwParamValue.group_TypeIndex,readGrp);
             }
